@@ -1,0 +1,43 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class CityUpgradeTimer : MonoBehaviour
+{
+    [SerializeField] private SpriteRenderer upgradeRenderer;
+    [SerializeField] private Image progressImage;
+
+    private City city;
+    private CityUpgrade cityUpgrade;
+
+    public void Init(City city, CityUpgrade upgrade)
+    {
+        upgradeRenderer.sprite = upgrade.TimerSprite;
+        this.city = city;
+        this.cityUpgrade = upgrade;
+    }
+
+    // Use this for initialization
+    void Start()
+    {
+        if (progressImage && city != null)
+        {
+            progressImage.fillAmount = 1f;
+        }
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        if (progressImage && city != null)
+        {
+            float courseForFillValue = city.GetUpgradeTimerProgress(cityUpgrade).AsFloat();
+            progressImage.fillAmount = courseForFillValue;
+            progressImage.color = city.Owner.Color;
+        }
+    }
+
+    public CityUpgrade CityUpgrade
+    {
+        get { return cityUpgrade; }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+[CreateAssetMenu(menuName = "UnitFeatures/Healing Feature")]
+public class HealingFeature : UnitFeature {
+    public float healingRate;
+}

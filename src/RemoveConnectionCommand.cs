@@ -1,0 +1,59 @@
+using TrueSync;
+using UnityEngine;
+
+public class RemoveConnectionCommand : PlayerCommand
+{
+    private int connectionID = -1;
+    private int segmentIndex = -1;
+
+    public int ConnectionID
+    {
+        get
+        {
+            return this.connectionID;
+        }
+    }
+    public int SegmentIndex
+    {
+        get
+        {
+            return this.segmentIndex;
+        }
+    }
+
+
+    public RemoveConnectionCommand(int playerID, int connectionID, int segmentIndex) : base(playerID)
+    {
+        this.connectionID = connectionID;
+        this.segmentIndex = segmentIndex;
+    }
+
+    /// <summary>
+    /// Reads player, connection and segment ids from slots 1 to 3, mirroring InitializeCommand.
+    /// </summary>
+    public RemoveConnectionCommand() : base(TrueSyncInput.GetInt((byte)1))
+    {
+        this.connectionID = TrueSyncInput.GetInt((byte)2);
+        this.segmentIndex = TrueSyncInput.GetInt((byte)3);
+    }
+
+    public override bool InitializeCommand()
+    {
+        // Slot 0 carries the command id; slots 1 to 3 hold player id, connection id and segment
+        // index.
+        TrueSyncInput.SetInt(0, 3);
+        TrueSyncInput.SetInt(1, this.PlayerID);
+        TrueSyncInput.SetInt(2, this.connectionID);
+        TrueSyncInput.SetInt(3, this.segmentIndex);
+
+        return true;
+    }
+
+    /// <summary>
+    /// Execution changes no state here and always reports success.
+    /// </summary>
+    public override bool ExecuteCommand()
+    {
+        return true;
+    }
+}
