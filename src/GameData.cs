@@ -106,7 +106,7 @@ public class GameData<T>
 
                 this.Data = myObject;
                 this.Dirty = false;
-                this.lastUpdate = Utils.GetUnixTimeStampForDate(DateTime.Now);
+                this.lastUpdate = Utils.GetUnixTimeStampFromDate(DateTime.Now);
                 PublishData();
                 PublishResult(true, string.Empty);
             }

@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using GameSparks.Api.Messages;
 using Facebook.Unity;
 using Melmera.Tracking;
 
@@ -684,7 +683,7 @@ public class GameSparksManager : MonoBehaviour
 			DataManager.Instance.PlayerPrivateAccountData.Dirty = true;
 
 			long serverTime = response.ScriptData.GetNumber("serverTime") ?? 0;
-			Utils.ServerTimeDiffInMilliseconds = serverTime - Utils.GetUnixTimeStampForDate(DateTime.UtcNow);
+			Utils.ServerTimeDiffInMilliseconds = serverTime - Utils.GetUnixTimeStampFromDate(DateTime.UtcNow);
 
 			DataManager.Instance.PlayerPrivateAccountData.RequestData ();
 

@@ -21,4 +21,15 @@ static class MyExtensions
             list[n] = value;
         }
     }
+
+    /// <summary>
+    /// Copies every entry of source into target; a key in both takes the source's value.
+    /// </summary>
+    public static void Merge<K, V>(this IDictionary<K, V> target, IDictionary<K, V> source)
+    {
+        foreach (KeyValuePair<K, V> entry in source)
+        {
+            target[entry.Key] = entry.Value;
+        }
+    }
 }

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using UnityEngine;
-using SimpleJSON;
 using GameSparks.Core;
 using GameSparks.Api.Responses;
 using TrueSync;

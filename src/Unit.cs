@@ -160,7 +160,7 @@ public class Unit {
 		public SpecialCommandEntry (SpecialCommand command) {
 			this.command = command;
 			// The timestamp comes from the wall clock, not from the synchronised game time.
-			this.timeAdded = Utils.GetUnixTimeStampForDate(DateTime.Now);
+			this.timeAdded = Utils.GetUnixTimeStampFromDate(DateTime.Now);
 		}
 	}
 	public List<SpecialCommandEntry> specialCommands; /* special character commands including the id of the command when it was added */

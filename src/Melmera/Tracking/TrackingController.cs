@@ -1,4 +1,3 @@
-using SimpleJSON;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -7,7 +6,6 @@ using System.Text;
 using UnityEngine;
 
 using Melmera.Utils;
-using Melmera.Localisation;
 using System;
 using System.Security.Cryptography;
 

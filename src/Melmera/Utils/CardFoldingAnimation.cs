@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Melmera.Localisation;
 
 namespace Melmera.Utils
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Melmera.Localisation;
 
 namespace Melmera.Utils
 {

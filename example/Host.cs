@@ -1,0 +1,192 @@
+// The host's part of the engine: registers the scenes built from the data files, starts one, runs
+// frames at a fixed step, plays a user's input from a script and prints a state summary.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using TrueSync;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static class Host
+{
+	public const string MenuScene = "CoW MAX/Scenes/Menu";
+	public const string GameScene = "CoW MAX/Scenes/Game";
+	public static string DataDir = Path.Combine(AppContext.BaseDirectory, "data");
+
+	/// <summary>The loader of the scene loaded last, to find its objects by name.</summary>
+	public static SceneLoader Scene;
+	public static bool DebugMode;
+
+	/// <summary>Resets the engine and the stand-ins, and registers the scenes.</summary>
+	public static void Setup(bool debugMode, Room room = null, string seedFile = null, string prefsFile = null)
+	{
+		Engine.Reset();
+		UnityEngine.Random.InitState(1);
+		TSRandom.Init(1);
+		Time.FrameStep = 0.1f;
+		TrueSyncManager.DeltaTime = (FP)Time.FrameStep;
+		DebugMode = debugMode;
+		PlayerPrefs.FilePath = prefsFile;
+		GameSparks.Core.GameSparksBackend.Load(File.ReadAllText(seedFile ?? Path.Combine(DataDir, "seed.json")));
+		PhotonNetwork.room = null;
+		PhotonNetwork.connected = false;
+		if (room != null) PhotonNetwork.JoinOfflineRoom(room);
+		Engine.RegisterScene(GameScene, () => Build("game.json"));
+		Engine.RegisterScene(MenuScene, () => Build("menu.json"));
+	}
+
+	private static void Build(string file)
+	{
+		Scene = new SceneLoader();
+		Scene.Override("DebugController", "DebugController", "isGameScene", DebugMode && file == "game.json");
+		Scene.Load(Path.Combine(DataDir, file));
+	}
+
+	public static Room MakeRoom(int mapType, int mapID)
+	{
+		var room = new Room();
+		room.CustomProperties["mapType"] = mapType;
+		room.CustomProperties["mapID"] = mapID;
+		return room;
+	}
+
+	public static T Get<T>(string objectName) where T : Component { return Scene[objectName].GetComponent<T>(); }
+
+	// ---- input, as the engine's input and event systems deliver it ----
+
+	public static Vector3 WorldPoint(string target)
+	{
+		if (target.StartsWith("segment:"))
+		{
+			string[] parts = target.Split(':');
+			int connectionID = int.Parse(parts[1]), index = int.Parse(parts[2]);
+			SegmentView segment = UnityEngine.Object.FindObjectsOfType<SegmentView>()
+				.Where(s => s.connectionID == connectionID).OrderBy(s => s.transform.GetSiblingIndex()).ElementAt(index);
+			return segment.transform.position;
+		}
+		if (target.Contains(','))
+		{
+			float[] xz = target.Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+			return new Vector3(xz[0], 0, xz[1]);
+		}
+		return Scene[target].transform.position;
+	}
+
+	public static void MoveMouse(string target)
+	{
+		Input.mousePosition = Camera.main.WorldToScreenPoint(WorldPoint(target));
+	}
+
+	private static IngameCardBehaviour HandCard(int index)
+	{
+		return UnityEngine.Object.FindObjectsOfType<CardContainerView>()[0].cardViews[index];
+	}
+
+	/// <summary>Begins a drag on a hand card, moves it over the target and drops it on the map.</summary>
+	public static void DragCard(int handIndex, string target)
+	{
+		IngameCardBehaviour card = HandCard(handIndex);
+		card.OnBeginDrag(new PointerEventData());
+		MoveMouse(target);
+		UnityEngine.Object.FindObjectsOfType<CardSlotView>()[0].OnDrop(new PointerEventData());
+		card.OnEndDrag(new PointerEventData());
+	}
+
+	public static void Run(string line)
+	{
+		string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		Console.WriteLine("[input] " + string.Join(" ", words));
+		switch (words[0])
+		{
+			case "press":
+				MoveMouse(words[1]);
+				Input.SetMouseButton(0, true);
+				break;
+			case "move":
+				MoveMouse(words[1]);
+				break;
+			case "release":
+				MoveMouse(words[1]);
+				Input.SetMouseButton(0, false);
+				break;
+			case "drag-card":
+				DragCard(int.Parse(words[1]), words[2]);
+				break;
+			case "click-card":
+				HandCard(int.Parse(words[1])).OnPointerClick(new PointerEventData());
+				break;
+			case "click-map":
+				MoveMouse(words[1]);
+				Input.SetMouseButton(0, true);
+				Input.SetMouseButton(0, false);
+				break;
+			case "click":
+				Scene[words[1]].GetComponent<Button>().Click();
+				break;
+			case "key":
+				foreach (string key in words.Skip(1)) Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), key));
+				break;
+			case "release-keys":
+				foreach (string key in words.Skip(1)) Input.ReleaseKey((KeyCode)Enum.Parse(typeof(KeyCode), key));
+				break;
+			case "pause":
+				Engine.Broadcast("OnApplicationPause", true);
+				break;
+			case "resume":
+				Engine.Broadcast("OnApplicationPause", false);
+				break;
+			case "quit":
+				Engine.Broadcast("OnApplicationQuit");
+				break;
+			case "leave-room":
+				PhotonNetwork.LeaveRoom();
+				break;
+			default:
+				throw new ArgumentException("Unknown input step: " + line);
+		}
+	}
+
+	/// <summary>Runs frames, playing each script line ("frame command args") at the start of its frame.</summary>
+	public static void Play(int frames, IEnumerable<string> script)
+	{
+		var steps = script.Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#"))
+			.Select(l => (frame: int.Parse(l.Substring(0, l.IndexOf(' '))), command: l.Substring(l.IndexOf(' ') + 1))).ToList();
+		for (int frame = 1; frame <= frames; frame++)
+		{
+			int current = frame;
+			Engine.BeforeFrame = () =>
+			{
+				foreach (var step in steps.Where(s => s.frame == current)) Run(step.command);
+			};
+			Engine.Frame();
+		}
+		Engine.BeforeFrame = null;
+	}
+
+	public static void PrintSummary()
+	{
+		Console.WriteLine("=== summary at " + Time.time.ToString("F1") + " s (" + Engine.ActiveScene + ")");
+		if (GameStateManager.instance == null || !GameStateManager.instance || GameStateManager.GetMap() == null || GameStateManager.GetMap().GetCities() == null)
+		{
+			return;
+		}
+		foreach (City city in GameStateManager.GetMap().GetCities())
+		{
+			Console.WriteLine("city " + city.name + " (" + city.LocationID + "): owner " + city.OwnerID + ", hp " + city.Hitpoints + "/" + city.MaxHitpoints
+				+ ", units " + city.NumOfUnits + ", production " + (city.Production == null ? "none" : city.Production.Name));
+		}
+		foreach (ActionsController controller in UnityEngine.Object.FindObjectsOfType<ActionsController>())
+		{
+			Player p = controller.player;
+			if (p == null) continue;
+			Console.WriteLine("player " + p.PlayerID + " " + p.Name + (p.AiPlayer ? " (AI)" : "") + ": action points " + p.ActionPoints
+				+ ", hand [" + string.Join(", ", (p.Hand ?? new List<Card>()).Select(c => c == null ? "?" : c.Name)) + "]");
+		}
+		Console.WriteLine("units on the map: " + GameStateManager.GetMap().Units.Count);
+		Console.WriteLine("time left: " + GameStateManager.instance.timeLeft + " s, game over: " + GameStateManager.instance.gameOver
+			+ ", winner: " + GameStateManager.instance.winnerID);
+	}
+}

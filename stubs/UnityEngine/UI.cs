@@ -1,0 +1,110 @@
+// Stand-in for UnityEngine.UI, UnityEngine.Events, UnityEngine.EventSystems and
+// UnityEngine.SceneManagement: plain components holding what the game writes; the host clicks buttons.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+
+	public class UnityEvent
+	{
+		private readonly List<UnityAction> listeners = new List<UnityAction>();
+		public void AddListener(UnityAction call) { listeners.Add(call); }
+		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
+		public void RemoveAllListeners() { listeners.Clear(); }
+		public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
+	}
+}
+
+namespace UnityEngine.UI
+{
+	public class Graphic : Behaviour
+	{
+		public Color color = Color.white;
+	}
+
+	public class Text : Graphic
+	{
+		public string text = "";
+	}
+
+	public class Image : Graphic
+	{
+		public Sprite sprite;
+		public float fillAmount = 1f;
+	}
+
+	public class Selectable : Behaviour
+	{
+		public bool interactable = true;
+	}
+
+	public class Button : Selectable
+	{
+		public class ButtonClickedEvent : Events.UnityEvent { }
+
+		public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+		/// <summary>What a tap does: the listeners run when the button is active and interactable.</summary>
+		public bool Click()
+		{
+			if (destroyed || !interactable || !enabled || !gameObject.activeInHierarchy) return false;
+			onClick.Invoke();
+			return true;
+		}
+	}
+}
+
+namespace UnityEngine.EventSystems
+{
+	public class PointerEventData
+	{
+		public Vector2 position;
+	}
+
+	public interface IDropHandler
+	{
+		void OnDrop(PointerEventData eventData);
+	}
+
+	public interface IBeginDragHandler
+	{
+		void OnBeginDrag(PointerEventData eventData);
+	}
+
+	public interface IEndDragHandler
+	{
+		void OnEndDrag(PointerEventData eventData);
+	}
+
+	public interface IPointerClickHandler
+	{
+		void OnPointerClick(PointerEventData eventData);
+	}
+
+	public class EventSystem : Behaviour
+	{
+		/// <summary>Set by the host while the pointer is over a UI element.</summary>
+		public bool pointerOverUI;
+
+		public static EventSystem current
+		{
+			get
+			{
+				EventSystem[] all = FindObjectsOfType<EventSystem>();
+				return all.Length > 0 ? all[0] : null;
+			}
+		}
+
+		public bool IsPointerOverGameObject() { return pointerOverUI; }
+	}
+}
+
+namespace UnityEngine.SceneManagement
+{
+	public static class SceneManager
+	{
+		public static void LoadScene(string sceneName) { Engine.LoadScene(sceneName); }
+	}
+}
