@@ -19,6 +19,8 @@ public static class Host
 	/// <summary>The loader of the scene loaded last, to find its objects by name.</summary>
 	public static SceneLoader Scene;
 	public static bool DebugMode;
+	/// <summary>Field values (object, component, field, value) that replace the data file's in the next scenes.</summary>
+	public static readonly List<(string, string, string, object)> Overrides = new List<(string, string, string, object)>();
 
 	/// <summary>Resets the engine and the stand-ins, and registers the scenes.</summary>
 	public static void Setup(bool debugMode, Room room = null, string seedFile = null, string prefsFile = null)
@@ -42,6 +44,7 @@ public static class Host
 	{
 		Scene = new SceneLoader();
 		Scene.Override("DebugController", "DebugController", "isGameScene", DebugMode && file == "game.json");
+		foreach (var (objectName, component, field, value) in Overrides) Scene.Override(objectName, component, field, value);
 		Scene.Load(Path.Combine(DataDir, file));
 	}
 
@@ -80,15 +83,17 @@ public static class Host
 		Input.mousePosition = Camera.main.WorldToScreenPoint(WorldPoint(target));
 	}
 
-	private static IngameCardBehaviour HandCard(int index)
+	/// <summary>A hand card by its position, or by its name written without spaces.</summary>
+	private static IngameCardBehaviour HandCard(string card)
 	{
-		return UnityEngine.Object.FindObjectsOfType<CardContainerView>()[0].cardViews[index];
+		List<IngameCardBehaviour> hand = UnityEngine.Object.FindObjectsOfType<CardContainerView>()[0].cardViews;
+		return int.TryParse(card, out int index) ? hand[index] : hand.First(c => c.assignedCard.Name.Replace(" ", "") == card);
 	}
 
 	/// <summary>Begins a drag on a hand card, moves it over the target and drops it on the map.</summary>
-	public static void DragCard(int handIndex, string target)
+	public static void DragCard(string handCard, string target)
 	{
-		IngameCardBehaviour card = HandCard(handIndex);
+		IngameCardBehaviour card = HandCard(handCard);
 		card.OnBeginDrag(new PointerEventData());
 		MoveMouse(target);
 		UnityEngine.Object.FindObjectsOfType<CardSlotView>()[0].OnDrop(new PointerEventData());
@@ -113,10 +118,10 @@ public static class Host
 				Input.SetMouseButton(0, false);
 				break;
 			case "drag-card":
-				DragCard(int.Parse(words[1]), words[2]);
+				DragCard(words[1], words[2]);
 				break;
 			case "click-card":
-				HandCard(int.Parse(words[1])).OnPointerClick(new PointerEventData());
+				HandCard(words[1]).OnPointerClick(new PointerEventData());
 				break;
 			case "click-map":
 				MoveMouse(words[1]);
@@ -177,6 +182,13 @@ public static class Host
 		{
 			Console.WriteLine("city " + city.name + " (" + city.LocationID + "): owner " + city.OwnerID + ", hp " + city.Hitpoints + "/" + city.MaxHitpoints
 				+ ", units " + city.NumOfUnits + ", production " + (city.Production == null ? "none" : city.Production.Name));
+		}
+		foreach (Connection road in GameStateManager.GetMap().GetConnections())
+		{
+			if (road.CityAToBActive || road.CityBToAActive)
+			{
+				Console.WriteLine("road " + road.ConnectionID + " " + road.GetCityA().name + (road.CityAToBActive ? " -> " : "") + (road.CityBToAActive ? " <- " : "") + road.GetCityB().name);
+			}
 		}
 		foreach (ActionsController controller in UnityEngine.Object.FindObjectsOfType<ActionsController>())
 		{

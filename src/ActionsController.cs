@@ -72,7 +72,7 @@ public class ActionsController : TrueSyncBehaviour
 	}
 	public void ApplyCardToConnection(int cardTypeID, int connectionID)
 	{
-		commandsQueue.Enqueue(new ApplyCardToConnectionCommand(player.PlayerID, cardTypeID, connectionID));
+		commandsQueue.Enqueue(new ApplyCardToConnectionCommand(cardTypeID, player.PlayerID, connectionID));
 	}
 	
 	public void RegisterPlayerName(string playerName)

@@ -51,7 +51,9 @@ public class MovementController : TrueSyncBehaviour {
     }
 
     private void UpdateUnitCommands () {
-
+        foreach (Unit unit in map.Units) {
+            unit.RemoveInvalidCommands();
+        }
     }
 
     private void SetUnitTargets (City city) {

@@ -50,10 +50,24 @@ public class RemoveConnectionCommand : PlayerCommand
     }
 
     /// <summary>
-    /// Execution changes no state here and always reports success.
+    /// Stops the flow the commanding player has on the connection, from the end he owns; reports
+    /// whether a flow was stopped.
     /// </summary>
     public override bool ExecuteCommand()
     {
-        return true;
+        Connection connection = GameStateManager.instance.gameState.GetMap().GetConnectionByID(connectionID);
+        bool deactivated = false;
+        if (connection.GetCityA().OwnerID == PlayerID && connection.IsActive(connection.CityA))
+        {
+            deactivated = connection.Deactivate(connection.CityA);
+        }
+        else if (connection.GetCityB().OwnerID == PlayerID && connection.IsActive(connection.CityB))
+        {
+            deactivated = connection.Deactivate(connection.CityB);
+        }
+
+        TutorialController.Instance.OnPlayerAction(this);
+
+        return deactivated;
     }
 }

@@ -12,7 +12,14 @@ public static class TestScene
 	public static void StartGame(bool debugMode = true, Room room = null)
 	{
 		Host.Setup(debugMode, room);
+		if (room != null)
+		{
+			// What the menu leaves behind before a room starts: the account and its stored deck.
+			PlayerPrefs.SetString("userID", "user-42");
+			PlayerPrefs.SetString("deckuser-42", "{\"deck\":[1,1,2,3,4,5,6,8,9]}");
+		}
 		Engine.LoadScene(Host.GameScene);
+		Host.Overrides.Clear();
 	}
 
 	/// <summary>Runs frames until the map views are built and the players are registered.</summary>
@@ -20,6 +27,25 @@ public static class TestScene
 	{
 		StartGame(debugMode, room);
 		Engine.Frames(5);
+	}
+
+	/// <summary>Plays input lines, each at the start of its own frame, then runs more frames.</summary>
+	public static void Play(int framesAfter, params string[] steps)
+	{
+		foreach (string step in steps)
+		{
+			Engine.BeforeFrame = () => Host.Run(step);
+			Engine.Frame();
+		}
+		Engine.BeforeFrame = null;
+		Engine.Frames(framesAfter);
+	}
+
+	/// <summary>Puts these cards in the local player's hand; the hand views follow on the next tick.</summary>
+	public static void SetHand(params int[] cardIDs)
+	{
+		Local.Hand = cardIDs.Select(id => Card(id)).ToList();
+		Engine.Frames(1);
 	}
 
 	public static City City(string name) { return Host.Get<City>(name); }

@@ -95,11 +95,11 @@ namespace TrueSync
 			foreach (TrueSyncBehaviour b in fresh)
 			{
 				if (b.owner == null) b.owner = localPlayer;
-				b.OnSyncedStart();
+				Run(b.OnSyncedStart);
 			}
 			foreach (TrueSyncBehaviour b in fresh)
 			{
-				if (b.owner.id == localPlayer.id) b.OnSyncedStartLocalPlayer();
+				if (b.owner.id == localPlayer.id) Run(b.OnSyncedStartLocalPlayer);
 			}
 			joined.RemoveAll(b => !b);
 			joined.AddRange(fresh);
@@ -110,22 +110,35 @@ namespace TrueSync
 			TrueSyncInput.writing = input;
 			foreach (TrueSyncBehaviour b in Active())
 			{
-				if (b.owner.id == localPlayer.id) b.OnSyncedInput();
+				if (b.owner.id == localPlayer.id) Run(b.OnSyncedInput);
 			}
 			TrueSyncInput.writing = null;
 
 			foreach (TrueSyncBehaviour b in Active())
 			{
 				TrueSyncInput.reading = InputOf(b);
-				b.OnPreSyncedUpdate();
+				Run(b.OnPreSyncedUpdate);
 			}
 			foreach (TrueSyncBehaviour b in Active())
 			{
 				TrueSyncInput.reading = InputOf(b);
-				b.OnSyncedUpdate();
+				Run(b.OnSyncedUpdate);
 			}
 			TrueSyncInput.reading = null;
 			Ticks++;
+		}
+
+		/// <summary>A behaviour's exception is logged and the tick goes on with the next one.</summary>
+		private static void Run(System.Action callback)
+		{
+			try
+			{
+				callback();
+			}
+			catch (System.Exception e)
+			{
+				Debug.LogException(e);
+			}
 		}
 
 		private static InputData InputOf(TrueSyncBehaviour b)

@@ -313,7 +313,8 @@ namespace UnityEngine
 	public class ParticleSystem : Component
 	{
 		public float duration = 1f;
-		private float startedAt = -1f;
+		// Particle systems play on awake: from the moment the object is made.
+		private float startedAt = Time.time;
 		public bool isPlaying { get { return startedAt >= 0 && Time.time - startedAt < duration; } }
 		public void Play() { startedAt = Time.time; }
 	}

@@ -1,0 +1,255 @@
+using System.Linq;
+using GameSparks.Core;
+using TrueSync;
+using UnityEngine;
+using Xunit;
+
+public class MatchTests
+{
+	private static GameMap Map { get { return GameStateManager.GetMap(); } }
+
+	[Fact]
+	public void DebugModeLoadsTheDebugMapAndBuildsItsViews()
+	{
+		TestScene.StartMatch();
+
+		Assert.Same(Host.Get<CampaignModel>("DebugMaps").Maps[0], GameStateManager.instance.gameState.MapConfig);
+		Assert.Equal(6, Object.FindObjectsOfType<ConnectionView>().Length);
+		Assert.Equal(5, Object.FindObjectsOfType<CityView>().Length);
+		Assert.False(Host.Scene["LoadingScreen.doors"].activeSelf);
+		Assert.Equal(4, TestScene.Local.Hand.Count);
+	}
+
+	[Theory]
+	[InlineData(1, "Map2")]
+	[InlineData(7, "Map1")]
+	public void ARoomLoadsTheArenaMapOfItsMapIDAndAnUnknownIDGivesMapZero(int mapID, string mapView)
+	{
+		TestScene.StartMatch(false, Host.MakeRoom((int)MatchTypeEnum.Arena, mapID));
+
+		Assert.Same(Host.Get<MapView>(mapView), GameStateManager.instance.gameState.MapConfig.mapObject);
+		Assert.True(Host.Scene[mapView].activeSelf);
+		Assert.Equal(Host.Scene[mapView].GetComponentsInChildren<City>().Length, Map.GetCities().Count);
+	}
+
+	[Fact]
+	public void ProducedUnitsWalkFightAndCaptureCities()
+	{
+		Host.Overrides.Add(("Mod", "Mod", "stopAI", true));
+		TestScene.StartMatch();
+		City riverside = Map.GetCityByID(2);
+		Engine.Frames(20);
+		Map.GetCityByID(1).GetConnectionToCity(2).Activate(1, 1, 2);
+
+		Engine.Frames(300);
+
+		Assert.Equal(1, riverside.OwnerID);
+		Assert.True(GameStateManager.instance.stats.cityCaptures >= 1);
+		Assert.Contains("Conquer", Host.Get<IngameTopBarPanel>("IngameTopBarPanel").playerStarAnimator.triggers);
+		Assert.True(Map.Units.Count > 0);
+	}
+
+	[Fact]
+	public void DeadUnitsLeaveAPooledDeathEffectAndReturnTheirView()
+	{
+		TestScene.StartMatch();
+		Engine.Frames(20);
+		Unit unit = Map.Units.First();
+		GameObject view = unit.UnitView.gameObject;
+		unit.ApplyDamage(unit.HitPoints * 10, 1);
+
+		Engine.Frames(2);
+
+		Assert.DoesNotContain(unit, Map.Units);
+		Assert.False(view.activeSelf);
+		Assert.True(GameStateManager.instance.poolSize >= 1);
+		GameObject effect = Object.FindObjectsOfType<ParticleSystemAutoDestroy>().Single().gameObject;
+		Assert.Equal("ps_dead_effect_1", effect.GetComponent<ParticleSystemAutoDestroy>().poolKey);
+		Engine.Frames(10);
+		Assert.False(effect.activeSelf);
+	}
+
+	[Fact]
+	public void DraggingFromAnOwnCityToALinkedOneOpensTheRoadAndUnitsFlow()
+	{
+		TestScene.StartMatch();
+		Connection road = Map.GetCityByID(1).GetConnectionToCity(2);
+		Engine.Frames(20);
+
+		TestScene.Play(0, "press Northport", "move Riverside", "release Riverside");
+
+		Assert.True(road.IsActive(1));
+		bool flowed = false;
+		for (int i = 0; i < 60 && !flowed; i++)
+		{
+			Engine.Frame();
+			flowed = road.ConnectionNodes.Any(n => n.WalkingUnits.Any(u => u.OwnerID == 1));
+		}
+		Assert.True(flowed);
+	}
+
+	[Fact]
+	public void CuttingARoadStopsItsFlow()
+	{
+		TestScene.StartMatch();
+		Connection road = Map.GetCityByID(1).GetConnectionToCity(2);
+		Engine.Frames(20);
+		TestScene.Play(1, "press Northport", "move Riverside", "release Riverside");
+		Assert.True(road.IsActive(1));
+
+		TestScene.Play(2, "press segment:100:1", "release segment:100:1");
+
+		Assert.False(road.IsActive(1));
+	}
+
+	[Fact]
+	public void ARoadCardSentForARoadAppliesAndLaterCommandsStillRun()
+	{
+		TestScene.StartMatch();
+		Connection road = Map.GetConnectionByID(100);
+		int width = road.Segments[0].MaxMoveStackSize;
+		TestScene.Local.ActionPoints = 10;
+		TestScene.SetHand(4, 1, 2, 3);
+
+		InputController.instance.localPlayerController.ApplyCardToConnection(4, 100);
+		Engine.Frames(2);
+		TestScene.Play(2, "drag-card Barracks Northport");
+
+		Assert.Equal(width + 2, road.Segments[0].MaxMoveStackSize);
+		Assert.Equal(150, Map.GetCityByID(1).MaxHitpoints.AsInt());
+	}
+
+	[Fact]
+	public void HandCardsDroppedOnCitiesAndTheMapApplyAndAreReplaced()
+	{
+		TestScene.StartMatch();
+		City own = Map.GetCityByID(1), enemy = Map.GetCityByID(5), lowmarsh = Map.GetCityByID(4);
+		Player local = TestScene.Local;
+
+		local.ActionPoints = 10;
+		TestScene.SetHand(3, 4, 2, 9);
+		TestScene.Play(2, "drag-card Barracks Northport");
+		Assert.Equal(150, own.MaxHitpoints.AsInt());
+		Assert.Equal(6, local.ActionPoints.AsInt());
+		Assert.DoesNotContain(local.Hand, c => c.CardTypeID == 3);
+		Assert.Equal(4, local.Hand.Count);
+
+		local.ActionPoints = 10;
+		int width = own.GetConnectionToCity(2).Segments[0].MaxMoveStackSize;
+		TestScene.SetHand(4, 2, 9, 5);
+		TestScene.Play(2, "drag-card Highway Northport");
+		Assert.Equal(width + 2, own.GetConnectionToCity(2).Segments[0].MaxMoveStackSize);
+
+		Unit unit = new Unit(Mod.Instance.GetUnitClass(1), 1, new TSVector(0, 0, 0), 1);
+		local.ActionPoints = 10;
+		TestScene.SetHand(9, 2, 5, 6);
+		TestScene.Play(2, "drag-card Rush 0.2,0.1");
+		Assert.Equal(2, unit.GetSpeedEffectsFactor().AsInt());
+		Assert.Equal(Color.yellow, unit.UnitView.unitRenderer.color);
+		Assert.Equal(8, local.ActionPoints.AsInt());
+
+		local.ActionPoints = 10;
+		TestScene.SetHand(6, 2, 5, 8);
+		TestScene.Play(2, "drag-card Nuke Northport", "drag-card Tanks Southwick");
+		Assert.Equal(10, local.ActionPoints.AsInt());
+		TestScene.Play(2, "drag-card Nuke Southwick");
+		Assert.Equal(0, enemy.Hitpoints.AsInt());
+		Assert.NotEqual(0, Host.Get<CameraShaker>("Main Camera").shakeAmount);
+
+		local.ActionPoints = 4;
+		TestScene.SetHand(8, 2, 5, 1);
+		TestScene.Play(2, "drag-card Missile Lowmarsh");
+		Assert.Equal(4, local.ActionPoints.AsInt());
+		Assert.Contains(local.Hand, c => c.CardTypeID == 8);
+		TestScene.Play(2, "drag-card Tanks Lowmarsh");
+		Assert.Null(lowmarsh.Production);
+		TestScene.Play(2, "drag-card Riflemen Northport");
+		Assert.True(own.Production != null || own.productionQueue.Count > 0);
+	}
+
+	[Fact]
+	public void CancelProductionAndBioBombHitTheEnemyCity()
+	{
+		TestScene.StartMatch();
+		City enemy = Map.GetCityByID(5);
+		TestScene.Local.ActionPoints = 10;
+		TestScene.SetHand(5, 7, 1, 2);
+
+		TestScene.Play(2, "drag-card Sabotage Southwick");
+		Assert.Null(enemy.Production);
+
+		Unit near = new Unit(Mod.Instance.GetUnitClass(1), 2, enemy.CenterNode.Position, 1);
+		TestScene.Local.ActionPoints = 10;
+		TestScene.Play(2, "drag-card BioBomb Southwick");
+		Assert.True(near.CurrentHitPoints < near.HitPoints);
+	}
+
+	[Fact]
+	public void TheAIRegistersItsNameOpensRoadsAndPlaysProductionCards()
+	{
+		TestScene.StartMatch();
+		Player ai = InputController.instance.opponentPlayerController.player;
+
+		var log = new System.IO.StringWriter();
+		System.Console.SetOut(log);
+		Engine.Frames(300);
+		System.Console.SetOut(new System.IO.StreamWriter(System.Console.OpenStandardOutput()) { AutoFlush = true });
+
+		Assert.True(ai.AiPlayer);
+		Assert.Equal("General Bot", ai.Name);
+		Assert.Equal("General Bot", Host.Get<IngameTopBarPanel>("IngameTopBarPanel").player2Name.text);
+		Assert.Contains(Map.GetConnections(), c => (c.GetCityA().OwnerID == 2 && c.CityAToBActive) || (c.GetCityB().OwnerID == 2 && c.CityBToAActive));
+		Assert.Contains("applied to city Southwick", log.ToString());
+	}
+
+	[Fact]
+	public void EliminationEndsTheMatchAndOpensTheResultPanel()
+	{
+		TestScene.StartMatch();
+		Map.GetCityByID(5).ChangeOwner(1);
+
+		Engine.Frames(3);
+
+		Assert.True(GameStateManager.instance.gameOver);
+		Assert.Equal(1, GameStateManager.instance.winnerID);
+		Assert.True(Host.Scene["ResultPanel.panel"].activeSelf);
+		Assert.Equal("VICTORY", Host.Get<ResultPanel>("ResultPanel").resultText.text);
+	}
+
+	[Fact]
+	public void TimeOutInARoomGivesTheMajorityHolderTheWinAndSubmitsTheScore()
+	{
+		TestScene.StartMatch(false, Host.MakeRoom((int)MatchTypeEnum.Arena, 0));
+		DataManager.Instance.PlayerProfileData.RequestData();
+		Engine.Frames(2);
+		Map.GetCityByID(2).ChangeOwner(2);
+		Map.GetCityByID(3).ChangeOwner(2);
+		GameStateManager.instance.timeLeft = (FP)0.05;
+
+		Engine.Frames(3);
+
+		Assert.True(GameStateManager.instance.gameOver);
+		Assert.Equal(2, GameStateManager.instance.winnerID);
+		Assert.Equal("DEFEAT", Host.Get<ResultPanel>("ResultPanel").resultText.text);
+		Assert.Contains(GameSparksBackend.Sent, line => line.StartsWith("submit_match_stat"));
+		Assert.Contains(GameSparksBackend.Sent, line => line.StartsWith("register_score"));
+	}
+
+	[Fact]
+	public void LeavingTheRoomOrResumingTheAppLoadsTheMenu()
+	{
+		TestScene.StartMatch(false, Host.MakeRoom((int)MatchTypeEnum.Arena, 0));
+		TestScene.Play(2, "click LeaveButton");
+		Assert.Equal(Host.GameScene, Engine.ActiveScene);
+		GameStateManager.instance.gameOver = true;
+		Engine.Frames(1);
+
+		TestScene.Play(2, "click LeaveButton");
+
+		Assert.Equal(Host.MenuScene, Engine.ActiveScene);
+
+		TestScene.StartMatch();
+		TestScene.Play(1, "pause", "resume");
+		Assert.Equal(Host.MenuScene, Engine.ActiveScene);
+	}
+}
