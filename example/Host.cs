@@ -100,6 +100,15 @@ public static class Host
 		card.OnEndDrag(new PointerEventData());
 	}
 
+	/// <summary>Clicks a button of a card view under a container (the view by position or card name): its own ("card") or a named one.</summary>
+	public static void ClickCardButton(string container, string cardName, string button)
+	{
+		CardUIView[] views = Scene[container].GetComponentsInChildren<CardUIView>();
+		CardUIView view = int.TryParse(cardName, out int index) ? views[index] : views.First(v => v.AssignedCard.Name.Replace(" ", "") == cardName);
+		Button target = button == "card" ? view.GetComponent<Button>() : (Button)typeof(CardUIView).GetField(button).GetValue(view);
+		if (!target.Click()) Console.WriteLine("[input] " + button + " of " + cardName + " is not clickable");
+	}
+
 	public static void Run(string line)
 	{
 		string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -129,7 +138,35 @@ public static class Host
 				Input.SetMouseButton(0, false);
 				break;
 			case "click":
-				Scene[words[1]].GetComponent<Button>().Click();
+				if (!Scene[words[1]].GetComponent<Button>().Click()) Console.WriteLine("[input] " + words[1] + " is not clickable");
+				break;
+			case "click-card-button":
+				ClickCardButton(words[1], words[2], words.Length > 3 ? words[3] : "card");
+				break;
+			case "set":
+				// The animation drives a script's field.
+				Component component = Scene[words[1]].GetComponent(SceneLoader.FindType(words[2]));
+				System.Reflection.FieldInfo field = component.GetType().GetField(words[3]);
+				field.SetValue(component, Newtonsoft.Json.Linq.JToken.Parse(words[4]).ToObject(field.FieldType));
+				break;
+			case "activate":
+				// The animation shows or hides an object.
+				Scene[words[1]].SetActive(words.Length < 3 || bool.Parse(words[2]));
+				break;
+			case "tap":
+				Input.SetMouseButton(0, true);
+				Input.SetMouseButton(0, false);
+				break;
+			case "type":
+				Scene[words[1]].GetComponent<Text>().text = string.Join(" ", words.Skip(2));
+				break;
+			case "state":
+				// The animation reaches a state the scripts wait for.
+				Scene[words[1]].GetComponent<Animator>().Play(string.Join(" ", words.Skip(2)));
+				break;
+			case "event":
+				// An animation event calls a method of the animated object's scripts.
+				Scene[words[1]].SendMessage(words[2]);
 				break;
 			case "key":
 				foreach (string key in words.Skip(1)) Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), key));
@@ -174,6 +211,16 @@ public static class Host
 	public static void PrintSummary()
 	{
 		Console.WriteLine("=== summary at " + Time.time.ToString("F1") + " s (" + Engine.ActiveScene + ")");
+		if (MainMenu.instance)
+		{
+			DataManager data = DataManager.Instance;
+			Console.WriteLine("menu open: " + MainMenu.instance.menuPanel.activeSelf + ", player " + data.GetPlayerName() + " (" + data.GetGameSparksID() + ")");
+			if (data.PlayerPrivateAccountData.Data != null) Console.WriteLine("gold: " + data.PlayerPrivateAccountData.Data.details.privateData.softCurrency);
+			if (data.PlayerInventoryData.Data != null) Console.WriteLine("inventory: " + data.PlayerInventoryData.Data.cards.Length + " cards");
+			Console.WriteLine("deck: [" + string.Join(", ", Mod.Instance.StoredDeck.Select(c => c.Name)) + "]");
+			Console.WriteLine("scheduled events: " + data.ScheduledEvents.Count + ", notifications shown: " + NotificationManager.Shown.Count);
+			return;
+		}
 		if (GameStateManager.instance == null || !GameStateManager.instance || GameStateManager.GetMap() == null || GameStateManager.GetMap().GetCities() == null)
 		{
 			return;

@@ -49,6 +49,17 @@ public class SceneLoader
 	public void Load(string path)
 	{
 		JObject scene = JObject.Parse(File.ReadAllText(path));
+		if (scene["include"] is JArray includes)
+		{
+			// Objects every scene holds come from the included files, ahead of the scene's own.
+			var all = new JArray();
+			foreach (string include in includes)
+			{
+				foreach (JToken entry in JObject.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(path), include)))["objects"]) all.Add(entry);
+			}
+			foreach (JToken entry in scene["objects"]) all.Add(entry);
+			scene["objects"] = all;
+		}
 		foreach (var (objectName, component, field, value) in overrides)
 		{
 			JObject entry = scene["objects"].Cast<JObject>().FirstOrDefault(o => (string)o["name"] == objectName);
@@ -58,6 +69,16 @@ public class SceneLoader
 		foreach (JObject entry in scene["objects"])
 		{
 			string name = (string)entry["name"];
+			if (entry["asset"] != null)
+			{
+				// A ScriptableObject asset, referenced by its name like an object.
+				Object asset = (Object)Activator.CreateInstance(FindType((string)entry["asset"]), true);
+				asset.name = name;
+				Engine.FillSerialized(asset, 0);
+				art["asset:" + name] = asset;
+				using (JsonReader reader = entry["fields"].CreateReader()) serializer.Populate(reader, asset);
+				continue;
+			}
 			Engine.MakingPrefabs = (bool?)entry["prefab"] ?? false;
 			GameObject go = new GameObject(name);
 			Engine.MakingPrefabs = false;
@@ -78,10 +99,26 @@ public class SceneLoader
 		foreach (var (component, fields) in pending)
 		{
 			owner = component.gameObject;
+			if (fields.Count == 0) continue;
 			using (JsonReader reader = fields.CreateReader()) serializer.Populate(reader, component);
 		}
 		owner = null;
 		foreach (var (component, _) in pending) FillViewParts(component);
+		foreach (JObject entry in scene["objects"])
+		{
+			if (entry["onClick"] is JObject call) AddPersistentListener(objects[(string)entry["name"]], call);
+		}
+	}
+
+	/// <summary>A button's click calls a method of a script, with constant arguments, as a scene sets it up.</summary>
+	private void AddPersistentListener(GameObject button, JObject call)
+	{
+		Component target = (Component)Resolve((string)call["target"], FindType((string)call["component"]));
+		MethodInfo method = target.GetType().GetMethods().First(m => m.Name == (string)call["method"]);
+		ParameterInfo[] parameters = method.GetParameters();
+		JArray args = call["args"] as JArray ?? new JArray();
+		object[] values = parameters.Select((p, i) => i < args.Count ? args[i].ToObject(p.ParameterType) : p.DefaultValue).ToArray();
+		button.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => method.Invoke(target, values));
 	}
 
 	public static Type FindType(string name)
@@ -111,7 +148,7 @@ public class SceneLoader
 			}
 			else if (IsViewPart(f.FieldType))
 			{
-				GameObject child = new GameObject(component.gameObject.name + "." + f.Name);
+				GameObject child = objects[component.gameObject.name + "." + f.Name] = new GameObject(component.gameObject.name + "." + f.Name);
 				child.transform.SetParent(component.transform, false);
 				f.SetValue(component, f.FieldType == typeof(GameObject) ? (object)child : child.AddComponent(f.FieldType));
 			}
@@ -132,6 +169,7 @@ public class SceneLoader
 	internal object Resolve(string name, Type type)
 	{
 		if (name == null) return null;
+		if (art.TryGetValue("asset:" + name, out Object found) && type.IsInstanceOfType(found)) return found;
 		if (typeof(Sprite).IsAssignableFrom(type) || typeof(AudioClip).IsAssignableFrom(type) || typeof(Material).IsAssignableFrom(type)) return Art(type, name);
 		if (!objects.TryGetValue(name, out GameObject go))
 		{

@@ -623,7 +623,7 @@ public class GameSparksManager : MonoBehaviour
 		DataManager.Instance.PlayerPrivateAccountData.Dirty = true;
 
 		if (currencyShortCode.Equals ("soft_currency")) {
-			DataManager.Instance.PlayerPrivateAccountData.Data.details.privateData.softCurrency += creditAmount;
+			DataManager.Instance.PlayerPrivateAccountData.Data.details.privateData.softCurrency -= creditAmount;
 		}
 
 		new LogEventRequest ().

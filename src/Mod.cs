@@ -742,13 +742,13 @@ public class Mod : TrueSyncBehaviour
             instance = this;
             DontDestroyOnLoad(gameObject);
 
-            // The saved deck key is the string "deck" followed by the username, so it can be
-            // removed only when a username is stored.
-            if(clearCache && PlayerPrefs.HasKey("username"))
+            // The saved deck key is the string "deck" followed by the GameSparks user id, so it can
+            // be removed only when a user id is stored.
+            if(clearCache && PlayerPrefs.HasKey("userID"))
             {
-                string username = PlayerPrefs.GetString("username");
-                if(PlayerPrefs.HasKey("deck" + username))
-                    PlayerPrefs.DeleteKey("deck" + username);
+                string userID = PlayerPrefs.GetString("userID");
+                if(PlayerPrefs.HasKey("deck" + userID))
+                    PlayerPrefs.DeleteKey("deck" + userID);
             }
         }
         else
@@ -907,8 +907,8 @@ public class Mod : TrueSyncBehaviour
     }
 
     /// <summary>
-    /// Disabled cards are removed from the serialized list itself, so the change persists for later
-    /// calls. i is decremented because RemoveAt shifts the next element into slot i.
+    /// Disabled or unknown cards are removed from the serialized list itself, so the change persists
+    /// for later calls. i is decremented because RemoveAt shifts the next element into slot i.
     /// </summary>
     public List<int> InitialCardInventory
     {
@@ -916,7 +916,8 @@ public class Mod : TrueSyncBehaviour
         {
             for(int i = 0; i < initialCardInventory.Count; ++i)
             {
-                if (!Mod.Instance.GetCardByID(initialCardInventory[i]).IsEnabled)
+                Card card = Mod.Instance.GetCardByID(initialCardInventory[i]);
+                if (card == null || !card.IsEnabled)
                 {
                     initialCardInventory.RemoveAt(i);
                     i--;

@@ -4,7 +4,7 @@ using Xunit;
 
 public class BackendDataTests
 {
-	private const string Inventory = "{\"cards\":[{\"card\":{\"id\":\"1\"}},{\"card\":{\"id\":\"1\"}},{\"card\":{\"id\":\"101\"}}],\"deck\":[{\"card\":{\"id\":\"1\"}},{\"card\":{\"id\":\"2\"}}]}";
+	private const string Inventory = "{\"cards\":[{\"card\":{\"id\":\"1\"}},{\"card\":{\"id\":\"1\"}},{\"card\":{\"id\":\"201\"}}],\"deck\":[{\"card\":{\"id\":\"1\"}},{\"card\":{\"id\":\"2\"}}]}";
 
 	[Fact]
 	public void InventoryCountsCopiesAndKnowsTheOriginalOfAToken()
@@ -17,8 +17,8 @@ public class BackendDataTests
 		Dictionary<int, int> cache = inventory.GetInventoryCache();
 		Assert.Equal(2, cache[1]);
 		Assert.Equal(0, cache[9]);
-		Assert.True(inventory.HasOriginalCardForUpgradeID(101));
-		Assert.False(inventory.HasOriginalCardForUpgradeID(102));
+		Assert.True(inventory.HasOriginalCardForUpgradeID(201));
+		Assert.False(inventory.HasOriginalCardForUpgradeID(202));
 	}
 
 	[Fact]

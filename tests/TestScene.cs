@@ -48,6 +48,25 @@ public static class TestScene
 		Engine.Frames(1);
 	}
 
+	/// <summary>Loads the menu scene; the backend seed can still be changed before the first frame.</summary>
+	public static void LoadMenu()
+	{
+		Host.Setup(false);
+		Engine.LoadScene(Host.MenuScene);
+	}
+
+	/// <summary>Loads the menu and runs frames until the login and the data sets are through.</summary>
+	public static void StartMenu()
+	{
+		LoadMenu();
+		Engine.Frames(10);
+	}
+
+	public static int Sent(string eventKey)
+	{
+		return GameSparks.Core.GameSparksBackend.Sent.Count(line => line == eventKey || line.StartsWith(eventKey + " "));
+	}
+
 	public static City City(string name) { return Host.Get<City>(name); }
 
 	public static Player Local { get { return InputController.instance.localPlayerController.player; } }

@@ -124,6 +124,15 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type)
 		{
+			if (type == typeof(RectTransform) && !(components[0] is RectTransform))
+			{
+				// A RectTransform takes the place of the plain Transform, as in the engine.
+				Transform old = transform;
+				var rect = new RectTransform { gameObject = this, name = name, localPosition = old.localPosition, localScale = old.localScale, rotation = old.rotation };
+				components[0] = rect;
+				rect.AdoptFrom(old);
+				return rect;
+			}
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.gameObject = this;
 			c.name = name;
@@ -141,6 +150,8 @@ namespace UnityEngine
 			}
 			return default(T);
 		}
+
+		public Component GetComponent(Type type) { return components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c)); }
 
 		public T[] GetComponents<T>() { return components.Where(c => !c.destroyed).OfType<T>().ToArray(); }
 
@@ -288,6 +299,21 @@ namespace UnityEngine
 				if (newParent.gameObject.isPrefab && !gameObject.isPrefab) Engine.MarkPrefab(gameObject);
 			}
 			if (worldPositionStays) position = world;
+		}
+
+		internal void AdoptFrom(Transform old)
+		{
+			Transform oldParent = old.parentTransform;
+			if (oldParent != null)
+			{
+				oldParent.children[oldParent.children.IndexOf(old)] = this;
+				parentTransform = oldParent;
+			}
+			foreach (Transform child in old.children)
+			{
+				child.parentTransform = this;
+				children.Add(child);
+			}
 		}
 
 		public Vector3 TransformPoint(Vector3 point) { return position + Vector3.Scale(point, localScale); }

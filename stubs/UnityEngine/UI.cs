@@ -7,8 +7,11 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 
+	/// <summary>Listeners added at run time belong to this object only: a copy of its owner starts with none.</summary>
+	[Serializable]
 	public class UnityEvent
 	{
+		[NonSerialized]
 		private readonly List<UnityAction> listeners = new List<UnityAction>();
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
@@ -42,6 +45,7 @@ namespace UnityEngine.UI
 
 	public class Button : Selectable
 	{
+		[Serializable]
 		public class ButtonClickedEvent : Events.UnityEvent { }
 
 		public ButtonClickedEvent onClick = new ButtonClickedEvent();
