@@ -26,6 +26,9 @@ public static class Host
 	public static void Setup(bool debugMode, Room room = null, string seedFile = null, string prefsFile = null)
 	{
 		Engine.Reset();
+		ForgetSingletons();
+		Facebook.Unity.FB.Reset();
+		NotificationManager.Shown.Clear();
 		UnityEngine.Random.InitState(1);
 		TSRandom.Init(1);
 		Time.FrameStep = 0.1f;
@@ -38,6 +41,19 @@ public static class Host
 		if (room != null) PhotonNetwork.JoinOfflineRoom(room);
 		Engine.RegisterScene(GameScene, () => Build("game.json"));
 		Engine.RegisterScene(MenuScene, () => Build("menu.json"));
+	}
+
+	/// <summary>A new start of the program: no script keeps an object of the last run in a static field.</summary>
+	private static void ForgetSingletons()
+	{
+		foreach (Type type in typeof(Mod).Assembly.GetTypes())
+		{
+			if (type.IsGenericTypeDefinition) continue;
+			foreach (var field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			{
+				if (typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType) && !field.IsInitOnly && !field.IsLiteral) field.SetValue(null, null);
+			}
+		}
 	}
 
 	private static void Build(string file)
@@ -206,6 +222,16 @@ public static class Host
 			Engine.Frame();
 		}
 		Engine.BeforeFrame = null;
+	}
+
+	/// <summary>Runs frames while requests are out, so their answers arrive (at most about five seconds).</summary>
+	public static void Settle()
+	{
+		for (int i = 0; i < 500 && Engine.WaitingForNetwork; i++)
+		{
+			System.Threading.Thread.Sleep(10);
+			Engine.Frame();
+		}
 	}
 
 	public static void PrintSummary()

@@ -33,6 +33,7 @@ public static class Program
 		Host.Setup(debug, room, seed, prefs);
 		Engine.LoadScene(scene == "menu" ? Host.MenuScene : Host.GameScene);
 		Host.Play(frames, input == null ? new List<string>() : File.ReadAllLines(input));
+		Host.Settle();
 		PlayerPrefs.Save();
 		Host.PrintSummary();
 		return 0;

@@ -124,6 +124,12 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>True while a coroutine waits for a WWW that has no answer yet.</summary>
+		public static bool WaitingForNetwork
+		{
+			get { return coroutines.Any(c => !c.finished && c.waitingFor != null && !c.waitingFor.isDone); }
+		}
+
 		public static T Find<T>() where T : Object { return Object.FindObjectsOfType<T>().FirstOrDefault(); }
 
 		public static GameObject FindByName(string name)

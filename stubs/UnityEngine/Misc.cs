@@ -167,7 +167,6 @@ namespace UnityEngine
 	/// <summary>A real HTTP POST (or GET without data) through HttpClient, which honours the proxy settings.</summary>
 	public class WWW
 	{
-		private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 		private readonly Task task;
 
 		public string url { get; private set; }
@@ -199,6 +198,8 @@ namespace UnityEngine
 					}
 				}
 				if (request.Content != null) request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
+				// A client per request, so it takes the proxy setting in force now.
+				using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 				HttpResponseMessage response = await client.SendAsync(request).ConfigureAwait(false);
 				text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 				if (!response.IsSuccessStatusCode) error = (int)response.StatusCode + " " + response.ReasonPhrase;
