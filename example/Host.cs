@@ -23,7 +23,7 @@ public static class Host
 	public static readonly List<(string, string, string, object)> Overrides = new List<(string, string, string, object)>();
 
 	/// <summary>Resets the engine and the stand-ins, and registers the scenes.</summary>
-	public static void Setup(bool debugMode, Room room = null, string seedFile = null, string prefsFile = null)
+	public static void Setup(bool debugMode, string seedFile = null, string prefsFile = null)
 	{
 		Engine.Reset();
 		ForgetSingletons();
@@ -38,7 +38,6 @@ public static class Host
 		GameSparks.Core.GameSparksBackend.Load(File.ReadAllText(seedFile ?? Path.Combine(DataDir, "seed.json")));
 		PhotonNetwork.room = null;
 		PhotonNetwork.connected = false;
-		if (room != null) PhotonNetwork.JoinOfflineRoom(room);
 		Engine.RegisterScene(GameScene, () => Build("game.json"));
 		Engine.RegisterScene(MenuScene, () => Build("menu.json"));
 	}
@@ -62,6 +61,21 @@ public static class Host
 		Scene.Override("DebugController", "DebugController", "isGameScene", DebugMode && file == "game.json");
 		foreach (var (objectName, component, field, value) in Overrides) Scene.Override(objectName, component, field, value);
 		Scene.Load(Path.Combine(DataDir, file));
+	}
+
+	/// <summary>
+	/// The way into a room: the menu logs in and loads the player's data, then the networking layer
+	/// puts the player in the room and loads the game scene.
+	/// </summary>
+	public static void StartInRoom(Room room)
+	{
+		Engine.LoadScene(MenuScene);
+		for (int i = 0; i < 100 && !(MainMenu.instance && MainMenu.instance.menuPanel.activeSelf); i++)
+		{
+			Engine.Frame();
+		}
+		PhotonNetwork.JoinOfflineRoom(room);
+		PhotonNetwork.LoadLevel(GameScene);
 	}
 
 	public static Room MakeRoom(int mapType, int mapID)

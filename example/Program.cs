@@ -30,8 +30,15 @@ public static class Program
 					return 2;
 			}
 		}
-		Host.Setup(debug, room, seed, prefs);
-		Engine.LoadScene(scene == "menu" ? Host.MenuScene : Host.GameScene);
+		Host.Setup(debug, seed, prefs);
+		if (room != null)
+		{
+			Host.StartInRoom(room);
+		}
+		else
+		{
+			Engine.LoadScene(scene == "menu" ? Host.MenuScene : Host.GameScene);
+		}
 		Host.Play(frames, input == null ? new List<string>() : File.ReadAllLines(input));
 		Host.Settle();
 		PlayerPrefs.Save();

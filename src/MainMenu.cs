@@ -26,9 +26,16 @@ public class MainMenu : MonoBehaviour
 		instance = this;
 	}
 
+	/// <summary>
+	/// Back from a match the backend is ready already, so the menu opens at once.
+	/// </summary>
 	void Start()
 	{
 		started = true;
+		if (GameSparksManager.Instance != null && GameSparksManager.Instance.authenticated)
+		{
+			OnMenuReady();
+		}
 	}
 
 	/// <summary>

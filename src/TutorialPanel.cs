@@ -1,8 +1,9 @@
-using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
-/// The tutor's panel: speech bubble, hand pointer, card container and continue button.
+/// The tutor's panel: speech bubble, hand pointer, the card container it points into, and the
+/// continue button that moves the tutorial on.
 /// </summary>
 public class TutorialPanel : MonoBehaviour
 {
@@ -12,6 +13,7 @@ public class TutorialPanel : MonoBehaviour
 	public GameObject HandPointer;
 	public GameObject SpeechBubbleText;
 	public GameObject CardContainer;
+	public Button continueButton;
 
 	public static TutorialPanel Instance
 	{
@@ -21,10 +23,16 @@ public class TutorialPanel : MonoBehaviour
 	void Awake()
 	{
 		instance = this;
+		continueButton.onClick.AddListener(OnContinueClicked);
 	}
 
 	public void ShowContinueButton(bool show)
 	{
-		throw new NotImplementedException("[tutorial] TutorialPanel.ShowContinueButton");
+		continueButton.gameObject.SetActive(show);
+	}
+
+	private void OnContinueClicked()
+	{
+		TutorialController.Instance.OnTutorialActionCompleted();
 	}
 }

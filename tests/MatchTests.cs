@@ -76,7 +76,7 @@ public class MatchTests
 		Connection road = Map.GetCityByID(1).GetConnectionToCity(2);
 		Engine.Frames(20);
 
-		TestScene.Play(0, "press Northport", "move Riverside", "release Riverside");
+		TestScene.Play(1, "press Northport", "move Riverside", "release Riverside");
 
 		Assert.True(road.IsActive(1));
 		bool flowed = false;

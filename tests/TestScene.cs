@@ -11,14 +11,15 @@ public static class TestScene
 {
 	public static void StartGame(bool debugMode = true, Room room = null)
 	{
-		Host.Setup(debugMode, room);
+		Host.Setup(debugMode);
 		if (room != null)
 		{
-			// What the menu leaves behind before a room starts: the account and its stored deck.
-			PlayerPrefs.SetString("userID", "user-42");
-			PlayerPrefs.SetString("deckuser-42", "{\"deck\":[1,1,2,3,4,5,6,8,9]}");
+			Host.StartInRoom(room);
 		}
-		Engine.LoadScene(Host.GameScene);
+		else
+		{
+			Engine.LoadScene(Host.GameScene);
+		}
 		Host.Overrides.Clear();
 	}
 

@@ -144,7 +144,7 @@ public class TrackingTests : IDisposable
 		string prefs = Path.GetTempFileName();
 		File.Delete(prefs);
 		server.Dispose();
-		Host.Setup(false, null, null, prefs);
+		Host.Setup(false, null, prefs);
 		Engine.LoadScene(Host.MenuScene);
 		Engine.Frames(10);
 		Host.Settle();
@@ -155,7 +155,7 @@ public class TrackingTests : IDisposable
 		using (var restarted = new TrackingServer())
 		{
 			HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + restarted.Port);
-			Host.Setup(false, null, null, prefs);
+			Host.Setup(false, null, prefs);
 			Engine.LoadScene(Host.MenuScene);
 			Engine.Frames(10);
 			Host.Settle();

@@ -71,7 +71,7 @@ namespace TrueSync
 
 	public class TrueSyncManager : MonoBehaviour
 	{
-		/// <summary>The fixed synced step.</summary>
+		/// <summary>The fixed synced step; one synced tick runs in each fixed update.</summary>
 		public static FP DeltaTime = FP.One / 10;
 		public static TSPlayerInfo localPlayer = new TSPlayerInfo(1, "local");
 		public static int Ticks { get; private set; }
@@ -88,7 +88,7 @@ namespace TrueSync
 			Ticks = 0;
 		}
 
-		private void Update()
+		private void FixedUpdate()
 		{
 			// Behaviours join at the start of a tick: OnSyncedStart on all, then the local player's start.
 			List<TrueSyncBehaviour> fresh = FindObjectsOfType<TrueSyncBehaviour>().Where(b => b.started && !joined.Contains(b)).ToList();

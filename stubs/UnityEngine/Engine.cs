@@ -54,6 +54,8 @@ namespace UnityEngine
 			{
 				Awaken(go);
 			}
+			// What the scene's Awakes destroyed (duplicate singletons) is gone before anything starts.
+			FlushDestroy();
 		}
 
 		/// <summary>Clears every object, coroutine and scene (between tests).</summary>
@@ -71,7 +73,7 @@ namespace UnityEngine
 			Input.Reset();
 		}
 
-		/// <summary>One frame: Start, Update, coroutines, OnGUI, then the deferred destroys.</summary>
+		/// <summary>One frame: Start, FixedUpdate (one fixed step a frame), Update, coroutines, OnGUI, then the deferred destroys.</summary>
 		public static void Frame()
 		{
 			Time.Advance();
@@ -96,6 +98,10 @@ namespace UnityEngine
 					mb.started = true;
 					Call(mb, "Start");
 				}
+			}
+			foreach (MonoBehaviour mb in LiveBehaviours())
+			{
+				if (mb.started) Call(mb, "FixedUpdate");
 			}
 			foreach (MonoBehaviour mb in LiveBehaviours())
 			{

@@ -16,7 +16,21 @@ namespace UnityEngine.Events
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
 		public void RemoveAllListeners() { listeners.Clear(); }
-		public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
+		/// <summary>A listener's exception is logged and the next listener still runs.</summary>
+		public void Invoke()
+		{
+			foreach (UnityAction a in listeners.ToArray())
+			{
+				try
+				{
+					a();
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
+			}
+		}
 	}
 }
 
