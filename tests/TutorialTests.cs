@@ -48,6 +48,17 @@ public class TutorialTests
 		Assert.Equal(50, GameStateManager.GetMap().GetCityByID(21).MaxHitpoints.AsInt());
 		Assert.Equal(AiActionsController.AIDifficulty.TUTORIAL_EASY, ((AiActionsController)InputController.instance.opponentPlayerController).Difficulty);
 		Assert.True(GameStateManager.instance.IsPaused);
+
+		Continue();
+		Continue();
+		Continue();
+		Unit aiUnit = null;
+		for (int i = 0; i < 300 && aiUnit == null; i++)
+		{
+			Engine.Frame();
+			aiUnit = GameStateManager.GetMap().Units.FirstOrDefault(u => u.OwnerID == 2);
+		}
+		Assert.Equal((aiUnit.HitPoints / 4).AsFloat(), aiUnit.CurrentHitPoints.AsFloat(), 3);
 	}
 
 	[Fact]
