@@ -69,14 +69,20 @@ public class MatchTests
 		Assert.False(effect.activeSelf);
 	}
 
-	[Fact]
-	public void DraggingFromAnOwnCityToALinkedOneOpensTheRoadAndUnitsFlow()
+	/// <summary>Once Northport has units, the human drags a road from it to Riverside.</summary>
+	private static Connection DragRoadFromNorthportToRiverside()
 	{
 		TestScene.StartMatch();
 		Connection road = Map.GetCityByID(1).GetConnectionToCity(2);
 		Engine.Frames(20);
-
 		TestScene.Play(1, "press Northport", "move Riverside", "release Riverside");
+		return road;
+	}
+
+	[Fact]
+	public void DraggingFromAnOwnCityToALinkedOneOpensTheRoadAndUnitsFlow()
+	{
+		Connection road = DragRoadFromNorthportToRiverside();
 
 		Assert.True(road.IsActive(1));
 		bool flowed = false;
@@ -91,10 +97,7 @@ public class MatchTests
 	[Fact]
 	public void CuttingARoadStopsItsFlow()
 	{
-		TestScene.StartMatch();
-		Connection road = Map.GetCityByID(1).GetConnectionToCity(2);
-		Engine.Frames(20);
-		TestScene.Play(1, "press Northport", "move Riverside", "release Riverside");
+		Connection road = DragRoadFromNorthportToRiverside();
 		Assert.True(road.IsActive(1));
 
 		TestScene.Play(2, "press segment:100:1", "release segment:100:1");
@@ -220,8 +223,6 @@ public class MatchTests
 	public void TimeOutInARoomGivesTheMajorityHolderTheWinAndSubmitsTheScore()
 	{
 		TestScene.StartMatch(false, Host.MakeRoom((int)MatchTypeEnum.Arena, 0));
-		DataManager.Instance.PlayerProfileData.RequestData();
-		Engine.Frames(2);
 		Map.GetCityByID(2).ChangeOwner(2);
 		Map.GetCityByID(3).ChangeOwner(2);
 		GameStateManager.instance.timeLeft = (FP)0.05;

@@ -34,6 +34,15 @@ public class TrackingTests : IDisposable
 		return JObject.Parse(server.Of(index, type).Single().Json);
 	}
 
+	private static void PlayUntilTimeOut(Room room, int frames)
+	{
+		TestScene.StartMatch(false, room);
+		Engine.Frames(frames);
+		GameStateManager.instance.timeLeft = (FP)0.05;
+		Engine.Frames(2);
+		Host.Settle();
+	}
+
 	[Fact]
 	public void PauseAndQuitPostTheSessionAndAFirstSessionItsSummary()
 	{
@@ -66,13 +75,7 @@ public class TrackingTests : IDisposable
 	{
 		Room room = Host.MakeRoom((int)MatchTypeEnum.Arena, 0);
 		room.PlayerCount = 2;
-		TestScene.StartMatch(false, room);
-		DataManager.Instance.PlayerProfileData.RequestData();
-		DataManager.Instance.LeaderBoardEntryData.RequestData();
-		Engine.Frames(300);
-		GameStateManager.instance.timeLeft = (FP)0.05;
-		Engine.Frames(2);
-		Host.Settle();
+		PlayUntilTimeOut(room, 300);
 
 		Assert.Single(server.Of("performance", "fps"));
 		Assert.Single(server.Of("match", "PvP"));
@@ -83,12 +86,7 @@ public class TrackingTests : IDisposable
 	[Fact]
 	public void AMatchAgainstTheAIPostsNoStatistics()
 	{
-		TestScene.StartMatch(false, Host.MakeRoom((int)MatchTypeEnum.Arena, 0));
-		DataManager.Instance.PlayerProfileData.RequestData();
-		Engine.Frames(2);
-		GameStateManager.instance.timeLeft = (FP)0.05;
-		Engine.Frames(2);
-		Host.Settle();
+		PlayUntilTimeOut(Host.MakeRoom((int)MatchTypeEnum.Arena, 0), 2);
 
 		Assert.Single(server.Of("match", "AI"));
 		Assert.Empty(server.Of("balancing", "match"));
