@@ -46,7 +46,6 @@ namespace TrueSync
 
 		public float AsFloat() { return (float)value; }
 		public int AsInt() { return (int)value; }
-		public double AsDouble() { return value; }
 		public int CompareTo(FP other) { return value.CompareTo(other.value); }
 		public override bool Equals(object obj) { return obj is FP f && f.value == value; }
 		public override int GetHashCode() { return value.GetHashCode(); }
@@ -102,8 +101,6 @@ namespace TrueSync
 		public static readonly FP Pi = Math.PI;
 		public static FP Cos(FP v) { return Math.Cos(v.value); }
 		public static FP Sin(FP v) { return Math.Sin(v.value); }
-		public static FP Sqrt(FP v) { return Math.Sqrt(v.value); }
-		public static FP Abs(FP v) { return Math.Abs(v.value); }
 		public static int Sign(FP v) { return Math.Sign(v.value); }
 	}
 

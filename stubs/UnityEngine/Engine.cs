@@ -136,13 +136,6 @@ namespace UnityEngine
 			get { return coroutines.Any(c => !c.finished && c.waitingFor != null && !c.waitingFor.isDone); }
 		}
 
-		public static T Find<T>() where T : Object { return Object.FindObjectsOfType<T>().FirstOrDefault(); }
-
-		public static GameObject FindByName(string name)
-		{
-			return objects.FirstOrDefault(go => !go.destroyed && go.name == name);
-		}
-
 		public static void MarkPrefab(GameObject go)
 		{
 			go.isPrefab = true;

@@ -64,7 +64,6 @@ namespace UnityEngine
 
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-		public static bool GetMouseButton(int button) { return buttonHeld[button]; }
 		public static bool GetMouseButtonDown(int button) { return buttonDown[button]; }
 		public static bool GetMouseButtonUp(int button) { return buttonUp[button]; }
 
@@ -120,7 +119,6 @@ namespace UnityEngine
 		public static int GetInt(string key, int defaultValue) { return values.TryGetValue(key, out string v) && int.TryParse(v, out int i) ? i : defaultValue; }
 		public static void SetInt(string key, int value) { values[key] = value.ToString(); }
 		public static void DeleteKey(string key) { values.Remove(key); }
-		public static void DeleteAll() { values.Clear(); }
 
 		public static void Save()
 		{

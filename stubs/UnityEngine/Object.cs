@@ -234,14 +234,6 @@ namespace UnityEngine
 				if (c.owner == this && c.methodName == methodName) c.finished = true;
 			}
 		}
-
-		public void StopAllCoroutines()
-		{
-			foreach (Coroutine c in Engine.coroutines)
-			{
-				if (ReferenceEquals(c.owner, this)) c.finished = true;
-			}
-		}
 	}
 
 	public class ScriptableObject : Object
@@ -271,7 +263,6 @@ namespace UnityEngine
 
 		public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
 		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int index) { return children[index]; }
 		public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
 
 		public Vector3 position
