@@ -166,8 +166,10 @@ public class MatchTests
 		Assert.Contains(local.Hand, c => c.CardTypeID == 8);
 		TestScene.Play(2, "drag-card Tanks Lowmarsh");
 		Assert.Null(lowmarsh.Production);
-		TestScene.Play(2, "drag-card Riflemen Northport");
-		Assert.True(own.Production != null || own.productionQueue.Count > 0);
+		int queued = own.productionQueue.Count;
+		TestScene.Play(2, "click-card Riflemen", "click-map Northport");
+		Assert.Equal(queued + 1, own.productionQueue.Count);
+		Assert.Null(IngameCardBehaviour.selectedItem);
 	}
 
 	[Fact]

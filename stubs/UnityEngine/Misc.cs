@@ -22,19 +22,16 @@ namespace UnityEngine
 		public static float deltaTime { get; private set; }
 		public static float time { get; private set; }
 		public static float realtimeSinceStartup { get { return time; } }
-		public static int frameCount { get; private set; }
 
 		internal static void Advance()
 		{
 			deltaTime = FrameStep;
 			time += FrameStep;
-			frameCount++;
 		}
 
 		internal static void Reset()
 		{
 			time = 0;
-			frameCount = 0;
 			deltaTime = 0;
 		}
 	}
