@@ -21,14 +21,6 @@ public class ScheduledEvent
 		duration = data.duration;
 	}
 
-	/// <summary>
-	/// Milliseconds of the duration still to run, on the backend's clock.
-	/// </summary>
-	public long TimeLeft(long now)
-	{
-		return creationTime + duration * 1000L - (now + Utils.ServerTimeDiffInMilliseconds);
-	}
-
 	public void OnEventCancelled()
 	{
 		waitingForServer = false;

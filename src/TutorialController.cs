@@ -133,7 +133,6 @@ public class TutorialController : MonoBehaviour
 		CollectGameSteps();
 		MapConfig mapConfig = GameStateManager.instance.gameState.MapConfig;
 		currentStepID = mapConfig.TutorialConfig.stepID;
-		UnlockedCards = 0;
 		StartStep();
 	}
 
