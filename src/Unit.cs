@@ -155,7 +155,7 @@ public class Unit {
 	public class SpecialCommandEntry {
 
 		public SpecialCommand command; /* content to the command */
-		public long timeAdded; /* unix timestamp in seconds when the command was added */
+		public long timeAdded; /* unix timestamp in milliseconds when the command was added */
 
 		public SpecialCommandEntry (SpecialCommand command) {
 			this.command = command;
