@@ -262,13 +262,15 @@ public class MenuTests
 		Assert.Equal(6, GameSparksBackend.Sent.Where(l => l.StartsWith("add_card") && !l.Contains("100")).Sum(l => (int)JObject.Parse(l.Substring(l.IndexOf('{')))["amount"]));
 	}
 
-	[Fact]
-	public void ClearingTheCacheRemovesTheStoredDeckOfTheAccount()
+	[Theory]
+	[InlineData("Mod", "clearCache")]
+	[InlineData("DebugController", "cleanStart")]
+	public void ClearingTheCacheRemovesTheStoredDeckOfTheAccount(string component, string flag)
 	{
 		Host.Setup(false);
 		PlayerPrefs.SetString("userID", "user-42");
 		PlayerPrefs.SetString("deckuser-42", "{\"deck\":[1]}");
-		Host.Overrides.Add(("Mod", "Mod", "clearCache", true));
+		Host.Overrides.Add((component, component, flag, true));
 		Engine.LoadScene(Host.MenuScene);
 		Host.Overrides.Clear();
 

@@ -168,7 +168,6 @@ namespace UnityEngine
 			{
 				mb.awoken = true;
 				Call(mb, "Awake");
-				if (!mb.destroyed && mb.gameObject.activeInHierarchy) Call(mb, "OnEnable");
 			}
 		}
 

@@ -112,7 +112,6 @@ namespace UnityEngine
 			if (value)
 			{
 				Engine.Awaken(this);
-				Engine.SendToHierarchy(this, "OnEnable");
 			}
 			else
 			{
