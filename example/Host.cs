@@ -12,8 +12,8 @@ using UnityEngine.UI;
 
 public static class Host
 {
-	public const string MenuScene = "CoW MAX/Scenes/Menu";
-	public const string GameScene = "CoW MAX/Scenes/Game";
+	public const string MenuScene = "Menu";
+	public const string GameScene = "Game";
 	public static string DataDir = Path.Combine(AppContext.BaseDirectory, "data");
 
 	/// <summary>The loader of the scene loaded last, to find its objects by name.</summary>

@@ -126,6 +126,7 @@ public class TrackingTests : IDisposable
 	public void RetentionIsPostedButNotTwiceOnTheSameDay()
 	{
 		TestScene.StartMenu();
+		Host.Settle();
 		Assert.Single(server.Of("activity", "retention"));
 		long now = Melmera.Utils.Utils.Timestamp(DateTime.UtcNow);
 		var activity = JsonUtility.FromJson<PlayerActivityData>("{\"activity\":{\"creation\":" + (now - 84 * 3600000L) + ",\"lastSeen\":" + (now - 3600000L) + "}}");

@@ -29,9 +29,13 @@ namespace UnityEngine
 
 		public static void RegisterScene(string name, Action builder) { scenes[name] = builder; }
 
-		/// <summary>Destroys every object not kept with DontDestroyOnLoad, builds the named scene, then wakes it.</summary>
+		/// <summary>
+		/// Destroys every object not kept with DontDestroyOnLoad, builds the named scene, then wakes it.
+		/// A scene is found by its name or by a path ending in it, as the engine does.
+		/// </summary>
 		public static void LoadScene(string name)
 		{
+			name = name.Substring(name.LastIndexOf('/') + 1);
 			foreach (GameObject go in objects.ToArray())
 			{
 				if (!go.transform.root.gameObject.keepOnLoad) DestroyNow(go);
