@@ -148,11 +148,19 @@ public class SceneLoader
 			}
 			else if (IsViewPart(f.FieldType))
 			{
-				GameObject child = objects[component.gameObject.name + "." + f.Name] = new GameObject(component.gameObject.name + "." + f.Name);
-				child.transform.SetParent(component.transform, false);
-				f.SetValue(component, f.FieldType == typeof(GameObject) ? (object)child : child.AddComponent(f.FieldType));
+				GameObject child = MakePart(component.gameObject, component.gameObject.name + "." + f.Name, f.FieldType);
+				f.SetValue(component, f.FieldType == typeof(GameObject) ? (object)child : child.GetComponent(f.FieldType));
 			}
 		}
+	}
+
+	/// <summary>A blank child of the given object, holding the engine part, registered under its name.</summary>
+	private GameObject MakePart(GameObject parent, string name, Type type)
+	{
+		GameObject part = objects[name] = new GameObject(name);
+		part.transform.SetParent(parent.transform, false);
+		if (type != typeof(GameObject)) part.AddComponent(type);
+		return part;
 	}
 
 	private Object Art(Type type, string name)
@@ -175,9 +183,7 @@ public class SceneLoader
 		{
 			if (owner == null || !IsViewPart(type)) throw new ArgumentException("No object named " + name);
 			// An engine part named only by a field is a blank child of the object that names it.
-			go = objects[name] = new GameObject(name);
-			go.transform.SetParent(owner.transform, false);
-			if (type != typeof(GameObject)) go.AddComponent(type);
+			go = MakePart(owner, name, type);
 		}
 		if (type == typeof(GameObject) || type == typeof(Object)) return go;
 		Component c = go.GetComponents<Component>().FirstOrDefault(type.IsInstanceOfType);

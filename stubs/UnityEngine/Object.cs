@@ -75,7 +75,6 @@ namespace UnityEngine
 	{
 		internal readonly List<Component> components = new List<Component>();
 		internal bool isPrefab;
-		public bool IsPrefab { get { return isPrefab; } }
 		internal bool keepOnLoad;
 		private bool active = true;
 
