@@ -39,15 +39,15 @@ public class DebugController : MonoBehaviour {
             _instance = this;
             DontDestroyOnLoad(this.gameObject);
 
-            // Clean start only removes the stored deck of the last saved GameSparks user id; other
-            // saved data stays.
+            // Clean start only removes the stored deck of the last saved username; other saved
+            // data stays.
             if (cleanStart)
             {
                 if (PlayerPrefs.HasKey("userID"))
                 {
-                    string userID = PlayerPrefs.GetString("userID");
-                    if (PlayerPrefs.HasKey("deck" + userID))
-                        PlayerPrefs.DeleteKey("deck" + userID);
+                    string username = PlayerPrefs.GetString("userID");
+                    if (PlayerPrefs.HasKey("deck" + username))
+                        PlayerPrefs.DeleteKey("deck" + username);
                 }
             }
 

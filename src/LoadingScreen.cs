@@ -27,11 +27,6 @@ public class LoadingScreen : MonoBehaviour
         }
     }
 
-    public bool IsClosed
-    {
-        get { return doors.activeSelf; }
-    }
-
     public void ImmediatelyCloseDoors()
     {
         doors.SetActive(true);

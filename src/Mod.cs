@@ -742,13 +742,13 @@ public class Mod : TrueSyncBehaviour
             instance = this;
             DontDestroyOnLoad(gameObject);
 
-            // The saved deck key is the string "deck" followed by the GameSparks user id, so it can
-            // be removed only when a user id is stored.
+            // The saved deck key is the string "deck" followed by the username, so it can be
+            // removed only when a username is stored.
             if(clearCache && PlayerPrefs.HasKey("userID"))
             {
-                string userID = PlayerPrefs.GetString("userID");
-                if(PlayerPrefs.HasKey("deck" + userID))
-                    PlayerPrefs.DeleteKey("deck" + userID);
+                string username = PlayerPrefs.GetString("userID");
+                if(PlayerPrefs.HasKey("deck" + username))
+                    PlayerPrefs.DeleteKey("deck" + username);
             }
         }
         else

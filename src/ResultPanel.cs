@@ -20,11 +20,6 @@ public class ResultPanel : MonoBehaviour
         leaveButton.onClick.AddListener(OnLeaveButtonClicked);
     }
 
-    public bool IsOpen
-    {
-        get { return opened; }
-    }
-
     /// <summary>
     /// Called every tick once the match is over; only the first call opens the panel.
     /// </summary>
@@ -40,15 +35,15 @@ public class ResultPanel : MonoBehaviour
         int winnerID = GameStateManager.instance.winnerID;
         if (winnerID == Player.neutralPlayerID)
         {
-            resultText.text = "DRAW";
+            resultText.text = "REMIS";
         }
         else if (winnerID == InputController.instance.localPlayerController.PlayerID)
         {
-            resultText.text = "VICTORY";
+            resultText.text = "ZWYCIĘSTWO";
         }
         else
         {
-            resultText.text = "DEFEAT";
+            resultText.text = "PORAŻKA";
         }
         Debug.Log("Result: " + resultText.text);
     }

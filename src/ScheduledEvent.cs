@@ -6,19 +6,13 @@ using System.Collections.Generic;
 public class ScheduledEvent
 {
 	public string id;
-	public int eventType;
-	public string eventData;
 	public long creationTime;
-	public int duration;
 	public bool waitingForServer;
 
 	public ScheduledEvent(ScheduledEventData data)
 	{
 		id = data.id;
-		eventType = data.eventType;
-		eventData = data.eventData;
 		creationTime = data.creationTime;
-		duration = data.duration;
 	}
 
 	public void OnEventCancelled()

@@ -3,7 +3,7 @@ using UnityEngine;
 using TrueSync;
 
 /// <summary>
-/// A command card dropped on the map: the dropping player's units within Radius of the point move
+/// A command card dropped on the map: the dropping player's units within radius of the point move
 /// at speedFactor for duration seconds.
 /// </summary>
 [System.Serializable]
@@ -13,8 +13,6 @@ public class SpecialCommand : Card {
     [Tooltip("seconds the command lasts on a unit")]
     [SerializeField] private FP duration;
     [SerializeField] private FP speedFactor = 1;
-
-    public FP Radius { get { return radius; } }
 
     public override int GetCategoryID() {
         return IsCraftingUpgradeCard() ? 0 : 4;

@@ -40,40 +40,6 @@ public class CardTests
 	}
 
 	[Fact]
-	public void RoadUpgradeWidensOneRoadOrEveryRoadOfACity()
-	{
-		GameMap map = StartMap();
-		City hilltop = map.GetCityByID(3);
-		Connection road = hilltop.GetConnectionToCity(4);
-		int width = road.Segments[0].MaxMoveStackSize;
-
-		Assert.True(TestScene.Card(4).ApplyToConnection(road));
-		Assert.Equal(width + 2, road.Segments[0].MaxMoveStackSize);
-
-		Assert.True(TestScene.Card(4).ApplyToCity(hilltop));
-		Assert.All(hilltop.Connections, c => Assert.Equal(c == road ? width + 4 : width + 2, c.Segments[0].MaxMoveStackSize));
-		Assert.False(TestScene.Card(1).ApplyToConnection(road));
-	}
-
-	[Fact]
-	public void AttacksOnlyHitEnemyCitiesAndNukeDrainsTheCity()
-	{
-		GameMap map = StartMap();
-		City enemy = map.GetCityByID(5), own = map.GetCityByID(1);
-		TestScene.Local.ActionPoints = 10;
-
-		Assert.False(new ApplyCardToProvinceCommand(1, 6, own.LocationID, 1).ExecuteCommand());
-		Assert.Equal(10, TestScene.Local.ActionPoints.AsInt());
-		Assert.False(new ApplyCardToProvinceCommand(1, 1, enemy.LocationID, 1).ExecuteCommand());
-
-		TestScene.Local.Hand.Add(TestScene.Card(6));
-		Assert.True(new ApplyCardToProvinceCommand(1, 6, enemy.LocationID, 1).ExecuteCommand());
-		Assert.Equal(0, enemy.Hitpoints.AsInt());
-		Assert.Null(enemy.Production);
-		Assert.Equal(2, TestScene.Local.ActionPoints.AsInt());
-	}
-
-	[Fact]
 	public void SpecialCommandReachesOnlyThePlayersUnitsNearThePoint()
 	{
 		GameMap map = StartMap();

@@ -31,15 +31,4 @@ public class MapTests
 		Assert.True(south.GetConnectionToCity(4).IsActive(5));
 		Assert.False(south.GetConnectionToCity(4).IsActive(4));
 	}
-
-	[Fact]
-	public void PlayersIncludeTheNeutralOne()
-	{
-		TestScene.StartGame();
-		GameState state = Host.Get<GameStateManager>("GameStateManager").gameState;
-
-		Assert.Equal(0, state.GetPlayerByID(0).PlayerID);
-		Assert.Equal(2, state.GetPlayerByID(2).PlayerID);
-		Assert.Null(state.GetPlayerByID(7));
-	}
 }

@@ -218,7 +218,7 @@ public class MatchTests
 		Assert.True(GameStateManager.instance.gameOver);
 		Assert.Equal(1, GameStateManager.instance.winnerID);
 		Assert.True(Host.Scene["ResultPanel.panel"].activeSelf);
-		Assert.Equal("VICTORY", Host.Get<ResultPanel>("ResultPanel").resultText.text);
+		Assert.Equal("ZWYCIĘSTWO", Host.Get<ResultPanel>("ResultPanel").resultText.text);
 	}
 
 	[Fact]
@@ -233,7 +233,7 @@ public class MatchTests
 
 		Assert.True(GameStateManager.instance.gameOver);
 		Assert.Equal(2, GameStateManager.instance.winnerID);
-		Assert.Equal("DEFEAT", Host.Get<ResultPanel>("ResultPanel").resultText.text);
+		Assert.Equal("PORAŻKA", Host.Get<ResultPanel>("ResultPanel").resultText.text);
 		Assert.Contains(GameSparksBackend.Sent, line => line.StartsWith("submit_match_stat"));
 		Assert.Contains(GameSparksBackend.Sent, line => line.StartsWith("register_score"));
 	}

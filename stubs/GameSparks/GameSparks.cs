@@ -57,13 +57,6 @@ namespace GameSparks.Core
 			Sent.Clear();
 		}
 
-		public static void Reset()
-		{
-			Seed = new SeedData();
-			GS.Authenticated = false;
-			Sent.Clear();
-		}
-
 		internal static void Log(string line)
 		{
 			Sent.Add(line);

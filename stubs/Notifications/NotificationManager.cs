@@ -5,21 +5,17 @@ using UnityEngine;
 
 public class Notification
 {
-	public string icon, title, text;
-	public bool sound, sticky;
-	public long[] vibrate;
+	public string title;
 
 	public Notification(string icon, string title, string text)
 	{
-		this.icon = icon;
 		this.title = title;
-		this.text = text;
 	}
 
-	public void EnableSound(bool enabled) { sound = enabled; }
-	public void SetVibrate(long[] pattern) { vibrate = pattern; }
+	public void EnableSound(bool enabled) { }
+	public void SetVibrate(long[] pattern) { }
 	public void SetLights(Color32 color, int onMs, int offMs) { }
-	public void SetSticky(bool isSticky) { sticky = isSticky; }
+	public void SetSticky(bool isSticky) { }
 }
 
 public static class NotificationManager

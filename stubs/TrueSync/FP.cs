@@ -19,7 +19,6 @@ namespace TrueSync
 		public static readonly FP MinValue = new FP(-2147483648.0);
 
 		public static implicit operator FP(int v) { return new FP(v); }
-		public static implicit operator FP(long v) { return new FP(v); }
 		public static implicit operator FP(float v) { return new FP(v); }
 		public static implicit operator FP(double v) { return new FP(v); }
 		public static explicit operator float(FP v) { return (float)v.value; }
@@ -29,7 +28,6 @@ namespace TrueSync
 
 		public static FP operator +(FP a, FP b) { return new FP(a.value + b.value); }
 		public static FP operator -(FP a, FP b) { return new FP(a.value - b.value); }
-		public static FP operator -(FP a) { return new FP(-a.value); }
 		public static FP operator *(FP a, FP b) { return new FP(a.value * b.value); }
 		public static FP operator /(FP a, FP b)
 		{

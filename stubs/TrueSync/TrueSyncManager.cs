@@ -12,8 +12,6 @@ namespace TrueSync
 		public string name;
 
 		public TSPlayerInfo(byte id, string name) { this.id = id; this.name = name; }
-
-		public byte Id { get { return id; } }
 	}
 
 	public abstract class TrueSyncBehaviour : MonoBehaviour
@@ -74,18 +72,12 @@ namespace TrueSync
 		/// <summary>The fixed synced step; one synced tick runs in each fixed update.</summary>
 		public static FP DeltaTime = FP.One / 10;
 		public static TSPlayerInfo localPlayer = new TSPlayerInfo(1, "local");
-		public static int Ticks { get; private set; }
 
 		private readonly List<TrueSyncBehaviour> joined = new List<TrueSyncBehaviour>();
 
 		public static GameObject SyncedInstantiate(GameObject prefab)
 		{
 			return Instantiate(prefab);
-		}
-
-		private void Awake()
-		{
-			Ticks = 0;
 		}
 
 		private void FixedUpdate()
@@ -125,7 +117,6 @@ namespace TrueSync
 				Run(b.OnSyncedUpdate);
 			}
 			TrueSyncInput.reading = null;
-			Ticks++;
 		}
 
 		/// <summary>A behaviour's exception is logged and the tick goes on with the next one.</summary>

@@ -49,7 +49,7 @@ namespace UnityEngine
 		}
 	}
 
-	public enum KeyCode { None, Space, P, V, O, N, T, R, Escape, Return }
+	public enum KeyCode { Space, P, V, O, N, T, R }
 
 	/// <summary>Input state: the host sets it before a frame; the down and up flags last one frame.</summary>
 	public static class Input
@@ -169,8 +169,6 @@ namespace UnityEngine
 		public string text { get; private set; }
 		public bool isDone { get { return task.IsCompleted; } }
 
-		public WWW(string url) : this(url, null, null) { }
-
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
@@ -205,9 +203,6 @@ namespace UnityEngine
 				text = "";
 			}
 		}
-
-		/// <summary>Blocks until the answer is in (the host's way to let a frame wait for the network).</summary>
-		public void Wait() { task.Wait(); }
 	}
 
 	public static class Application
@@ -329,7 +324,6 @@ namespace UnityEngine
 		public string currentState = "";
 
 		public void SetBool(string name, bool value) { parameters[name] = value; }
-		public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && (bool)v; }
 		public void SetFloat(string name, float value) { parameters[name] = value; }
 		public float GetFloat(string name) { return parameters.TryGetValue(name, out object v) ? (float)v : 0f; }
 		public void SetTrigger(string name) { triggers.Add(name); }
@@ -369,7 +363,6 @@ namespace UnityEngine
 	public class CreateAssetMenuAttribute : Attribute
 	{
 		public string menuName;
-		public string fileName;
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

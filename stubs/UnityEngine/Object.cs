@@ -78,8 +78,6 @@ namespace UnityEngine
 		internal bool keepOnLoad;
 		private bool active = true;
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -188,10 +186,8 @@ namespace UnityEngine
 		public string tag { get; set; }
 
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-		public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
-		public void SendMessage(string methodName, object value = null) { gameObject.SendMessage(methodName, value); }
 	}
 
 	public class Behaviour : Component
@@ -236,12 +232,6 @@ namespace UnityEngine
 
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject
-		{
-			T obj = (T)Activator.CreateInstance(typeof(T), true);
-			Engine.FillSerialized(obj, 0);
-			return obj;
-		}
 	}
 
 	/// <summary>Position hierarchy: children follow their parent's position; rotation and scale are local.</summary>
@@ -267,12 +257,6 @@ namespace UnityEngine
 		{
 			get { return parentTransform == null ? localPosition : parentTransform.position + localPosition; }
 			set { localPosition = parentTransform == null ? value : value - parentTransform.position; }
-		}
-
-		public Vector3 eulerAngles
-		{
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
 		}
 
 		public void SetParent(Transform newParent) { SetParent(newParent, true); }

@@ -15,7 +15,6 @@ namespace UnityEngine.Events
 		private readonly List<UnityAction> listeners = new List<UnityAction>();
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-		public void RemoveAllListeners() { listeners.Clear(); }
 		/// <summary>A listener's exception is logged and the next listener still runs.</summary>
 		public void Invoke()
 		{
@@ -78,7 +77,6 @@ namespace UnityEngine.EventSystems
 {
 	public class PointerEventData
 	{
-		public Vector2 position;
 	}
 
 	public interface IDropHandler
@@ -103,9 +101,6 @@ namespace UnityEngine.EventSystems
 
 	public class EventSystem : Behaviour
 	{
-		/// <summary>Set by the host while the pointer is over a UI element.</summary>
-		public bool pointerOverUI;
-
 		public static EventSystem current
 		{
 			get
@@ -115,7 +110,7 @@ namespace UnityEngine.EventSystems
 			}
 		}
 
-		public bool IsPointerOverGameObject() { return pointerOverUI; }
+		public bool IsPointerOverGameObject() { return false; }
 	}
 }
 
