@@ -37,7 +37,7 @@ public static class Host
 		PlayerPrefs.FilePath = prefsFile;
 		GameSparks.Core.GameSparksBackend.Load(File.ReadAllText(seedFile ?? Path.Combine(DataDir, "seed.json")));
 		PhotonNetwork.room = null;
-		PhotonNetwork.connected = false;
+		PhotonNetwork.offlineMode = false;
 		Engine.RegisterScene(GameScene, () => Build("game.json"));
 		Engine.RegisterScene(MenuScene, () => Build("menu.json"));
 	}
@@ -61,29 +61,6 @@ public static class Host
 		Scene.Override("DebugController", "DebugController", "isGameScene", DebugMode && file == "game.json");
 		foreach (var (objectName, component, field, value) in Overrides) Scene.Override(objectName, component, field, value);
 		Scene.Load(Path.Combine(DataDir, file));
-	}
-
-	/// <summary>
-	/// The way into a room: the menu logs in and loads the player's data, then the networking layer
-	/// puts the player in the room and loads the game scene.
-	/// </summary>
-	public static void StartInRoom(Room room)
-	{
-		Engine.LoadScene(MenuScene);
-		for (int i = 0; i < 100 && !(MainMenu.instance && MainMenu.instance.menuPanel.activeSelf); i++)
-		{
-			Engine.Frame();
-		}
-		PhotonNetwork.JoinOfflineRoom(room);
-		PhotonNetwork.LoadLevel(GameScene);
-	}
-
-	public static Room MakeRoom(int mapType, int mapID)
-	{
-		var room = new Room();
-		room.CustomProperties["mapType"] = mapType;
-		room.CustomProperties["mapID"] = mapID;
-		return room;
 	}
 
 	public static T Get<T>(string objectName) where T : Component { return Scene[objectName].GetComponent<T>(); }

@@ -1,6 +1,6 @@
 // Starts a scene the way the engine would and runs it:
-//   dotnet run --project example -- game|menu [--debug] [--room MAPTYPE MAPID] [--frames N]
-//       [--input SCRIPT] [--prefs FILE] [--seed FILE]
+//   dotnet run --project example -- game|menu [--debug] [--frames N]
+//       [--input SCRIPT] [--prefs FILE] [--seed FILE] [--app-link LINK]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,33 +12,27 @@ public static class Program
 	{
 		string scene = args.Length > 0 ? args[0] : "game";
 		bool debug = false;
-		Room room = null;
 		int frames = 600;
-		string input = null, prefs = null, seed = null;
+		string input = null, prefs = null, seed = null, appLink = null;
 		for (int i = 1; i < args.Length; i++)
 		{
 			switch (args[i])
 			{
 				case "--debug": debug = true; break;
-				case "--room": room = Host.MakeRoom(int.Parse(args[++i]), int.Parse(args[++i])); break;
 				case "--frames": frames = int.Parse(args[++i]); break;
 				case "--input": input = args[++i]; break;
 				case "--prefs": prefs = args[++i]; break;
 				case "--seed": seed = args[++i]; break;
+				case "--app-link": appLink = args[++i]; break;
 				default:
 					Console.Error.WriteLine("unknown option " + args[i]);
 					return 2;
 			}
 		}
 		Host.Setup(debug, seed, prefs);
-		if (room != null)
-		{
-			Host.StartInRoom(room);
-		}
-		else
-		{
-			Engine.LoadScene(scene == "menu" ? Host.MenuScene : Host.GameScene);
-		}
+		// The deferred deep link Facebook hands the app at its first start.
+		Facebook.Unity.FB.DeferredAppLink = appLink;
+		Engine.LoadScene(scene == "menu" ? Host.MenuScene : Host.GameScene);
 		Host.Play(frames, input == null ? new List<string>() : File.ReadAllLines(input));
 		Host.Settle();
 		PlayerPrefs.Save();

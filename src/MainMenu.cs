@@ -1,10 +1,12 @@
 using UnityEngine;
 using UnityEngine.UI;
+using ExitGames.Client.Photon;
 using Melmera.Tracking;
 
 /// <summary>
 /// The menu screen: takes the logged-in account, loads the player's data sets, then opens the menu
-/// with its deck management panel. A new player is asked for a display name.
+/// with its deck management panel. A new player is asked for a display name. A match is played in
+/// an offline room whose properties name the match type and the map.
 /// </summary>
 public class MainMenu : MonoBehaviour
 {
@@ -107,6 +109,35 @@ public class MainMenu : MonoBehaviour
 	{
 		victoryChest.gameObject.SetActive(true);
 		victoryChest.Init(Mod.Instance.GetCardPack(packID));
+	}
+
+	/// <summary>
+	/// The play button's handler: an arena match on the button's map.
+	/// </summary>
+	public void OnPlayButtonClicked(int mapID)
+	{
+		EnterRoom(MatchTypeEnum.Arena, mapID);
+	}
+
+	/// <summary>
+	/// Enters an offline room for the match type and map; the game scene loads once it is joined.
+	/// </summary>
+	public void EnterRoom(MatchTypeEnum matchType, int mapID)
+	{
+		SessionData.OnMatchSearchStarted();
+		PhotonNetwork.offlineMode = true;
+		RoomOptions options = new RoomOptions();
+		options.CustomRoomProperties = new Hashtable();
+		options.CustomRoomProperties["mapType"] = (int)matchType;
+		options.CustomRoomProperties["mapID"] = mapID;
+		PhotonNetwork.CreateRoom(null, options, null);
+	}
+
+	void OnJoinedRoom()
+	{
+		SessionData.OnWaitForOpponentStart();
+		SessionData.OnSceneLoadStart();
+		PhotonNetwork.LoadLevel("Game");
 	}
 
 	public void OnDisplayNameConfirmed()

@@ -17,6 +17,11 @@ public class TutorialController : MonoBehaviour
 	[SerializeField]
 	private List<TutorialStep> menuSteps;
 
+	// The tutorial room's map for a game step the menu doesn't hold: the game steps are in the game
+	// scene's map configs.
+	[SerializeField]
+	private int tutorialMapID;
+
 	private Dictionary<int, TutorialStep> gameSteps = new Dictionary<int, TutorialStep>();
 	private bool tutorialEnabled = false;
 	private bool statusLoaded = false;
@@ -138,7 +143,8 @@ public class TutorialController : MonoBehaviour
 
 	void Update()
 	{
-		// In the menu, a tutorial that stopped at a menu step goes on once the menu is open.
+		// In the menu, a tutorial that stopped at a menu step goes on once the menu is open; one that
+		// stopped at a game step enters the tutorial room.
 		if (!tutorialEnabled && !statusLoaded && MainMenu.instance != null && MainMenu.instance.menuPanel.activeSelf
 			&& TutorialUIElementsList.Instance != null)
 		{
@@ -149,6 +155,10 @@ public class TutorialController : MonoBehaviour
 			{
 				tutorialEnabled = true;
 				StartStep();
+			}
+			else if (!finished)
+			{
+				MainMenu.instance.EnterRoom(MatchTypeEnum.Tutorial, step == null ? tutorialMapID : step.mapID);
 			}
 		}
 

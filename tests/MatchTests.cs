@@ -20,16 +20,29 @@ public class MatchTests
 		Assert.Equal(4, TestScene.Local.Hand.Count);
 	}
 
-	[Theory]
-	[InlineData(1, "Map2")]
-	[InlineData(7, "Map1")]
-	public void ARoomLoadsTheArenaMapOfItsMapIDAndAnUnknownIDGivesMapZero(int mapID, string mapView)
+	[Fact]
+	public void ThePlayButtonEntersAnArenaRoomOfItsMapAndLoadsTheGameScene()
 	{
-		TestScene.StartMatch(false, Host.MakeRoom((int)MatchTypeEnum.Arena, mapID));
+		TestScene.StartMenu();
 
-		Assert.Same(Host.Get<MapView>(mapView), GameStateManager.instance.gameState.MapConfig.mapObject);
-		Assert.True(Host.Scene[mapView].activeSelf);
-		Assert.Equal(Host.Scene[mapView].GetComponentsInChildren<City>().Length, Map.GetCities().Count);
+		TestScene.Play(0, "click PlayButton");
+
+		Assert.Equal(Host.GameScene, Engine.ActiveScene);
+		Assert.Equal((int)MatchTypeEnum.Arena, PhotonNetwork.room.CustomProperties["mapType"]);
+		Assert.Equal(Time.realtimeSinceStartup, SessionData.WaitForOpponentStart);
+		Assert.Equal(Time.realtimeSinceStartup, SessionData.SceneLoadStart);
+		Engine.Frames(5);
+		Assert.Same(Host.Get<MapView>("Map2"), GameStateManager.instance.gameState.MapConfig.mapObject);
+		Assert.Equal(Host.Scene["Map2"].GetComponentsInChildren<City>().Length, Map.GetCities().Count);
+	}
+
+	[Fact]
+	public void AnUnknownArenaMapIDGivesMapZero()
+	{
+		TestScene.StartArenaMatch(7);
+
+		Assert.Same(Host.Get<MapView>("Map1"), GameStateManager.instance.gameState.MapConfig.mapObject);
+		Assert.True(Host.Scene["Map1"].activeSelf);
 	}
 
 	[Fact]
@@ -224,7 +237,7 @@ public class MatchTests
 	[Fact]
 	public void TimeOutInARoomGivesTheMajorityHolderTheWinAndSubmitsTheScore()
 	{
-		TestScene.StartMatch(false, Host.MakeRoom((int)MatchTypeEnum.Arena, 0));
+		TestScene.StartArenaMatch(0);
 		Map.GetCityByID(2).ChangeOwner(2);
 		Map.GetCityByID(3).ChangeOwner(2);
 		GameStateManager.instance.timeLeft = (FP)0.05;
@@ -241,7 +254,7 @@ public class MatchTests
 	[Fact]
 	public void LeavingTheRoomOrResumingTheAppLoadsTheMenu()
 	{
-		TestScene.StartMatch(false, Host.MakeRoom((int)MatchTypeEnum.Arena, 0));
+		TestScene.StartArenaMatch(0);
 		TestScene.Play(2, "click LeaveButton");
 		Assert.Equal(Host.GameScene, Engine.ActiveScene);
 		GameStateManager.instance.gameOver = true;

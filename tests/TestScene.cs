@@ -9,25 +9,32 @@ using Xunit;
 /// <summary>Starts a scene with the example's host, as the program does.</summary>
 public static class TestScene
 {
-	public static void StartGame(bool debugMode = true, Room room = null)
+	public static void StartGame(bool debugMode = true)
 	{
 		Host.Setup(debugMode);
-		if (room != null)
-		{
-			Host.StartInRoom(room);
-		}
-		else
-		{
-			Engine.LoadScene(Host.GameScene);
-		}
+		Engine.LoadScene(Host.GameScene);
 		Host.Overrides.Clear();
 	}
 
 	/// <summary>Runs frames until the map views are built and the players are registered.</summary>
-	public static void StartMatch(bool debugMode = true, Room room = null)
+	public static void StartMatch(bool debugMode = true)
 	{
-		StartGame(debugMode, room);
+		StartGame(debugMode);
 		Engine.Frames(5);
+	}
+
+	/// <summary>Logs in through the menu and plays the play button's part for this map: the room is joined and the game scene loads on the next frame.</summary>
+	public static void EnterArena(int mapID)
+	{
+		StartMenu();
+		MainMenu.instance.OnPlayButtonClicked(mapID);
+	}
+
+	/// <summary>Enters an arena room of this map and runs frames until its match is set up.</summary>
+	public static void StartArenaMatch(int mapID)
+	{
+		EnterArena(mapID);
+		Engine.Frames(6);
 	}
 
 	/// <summary>Plays input lines, each at the start of its own frame, then runs more frames.</summary>

@@ -34,10 +34,11 @@ public class TrackingTests : IDisposable
 		return JObject.Parse(server.Of(index, type).Single().Json);
 	}
 
-	private static void PlayUntilTimeOut(Room room, int frames)
+	private static void PlayUntilTimeOut(int playerCount, int frames)
 	{
-		TestScene.StartMatch(false, room);
-		Engine.Frames(frames);
+		TestScene.EnterArena(0);
+		PhotonNetwork.room.PlayerCount = playerCount;
+		Engine.Frames(6 + frames);
 		GameStateManager.instance.timeLeft = (FP)0.05;
 		Engine.Frames(2);
 		Host.Settle();
@@ -73,9 +74,7 @@ public class TrackingTests : IDisposable
 	[Fact]
 	public void AMatchPostsPerformanceActivityAndAgainstAHumanItsStatistics()
 	{
-		Room room = Host.MakeRoom((int)MatchTypeEnum.Arena, 0);
-		room.PlayerCount = 2;
-		PlayUntilTimeOut(room, 300);
+		PlayUntilTimeOut(2, 300);
 
 		Assert.Single(server.Of("performance", "fps"));
 		Assert.Single(server.Of("match", "PvP"));
@@ -86,7 +85,7 @@ public class TrackingTests : IDisposable
 	[Fact]
 	public void AMatchAgainstTheAIPostsNoStatistics()
 	{
-		PlayUntilTimeOut(Host.MakeRoom((int)MatchTypeEnum.Arena, 0), 2);
+		PlayUntilTimeOut(1, 2);
 
 		Assert.Single(server.Of("match", "AI"));
 		Assert.Empty(server.Of("balancing", "match"));

@@ -10,8 +10,12 @@ public class TutorialTests
 
 	private static void StartTutorial()
 	{
-		Host.Setup(false);
-		Host.StartInRoom(Host.MakeRoom((int)MatchTypeEnum.Tutorial, 10));
+		Host.Setup(false, System.IO.Path.Combine(Host.DataDir, "tutorial-seed.json"));
+		Engine.LoadScene(Host.MenuScene);
+		for (int i = 0; i < 100 && Engine.ActiveScene != Host.GameScene; i++)
+		{
+			Engine.Frame();
+		}
 		Engine.Frames(3);
 	}
 

@@ -1,7 +1,14 @@
-// Stand-in for the Photon networking layer (PUN): offline. room is null until the host puts the
-// player in a room with custom properties and a player count; LeaveRoom sends OnLeftRoom; LoadLevel
-// loads the scene by name.
+// Stand-in for the Photon networking layer (PUN): offline mode only. CreateRoom makes the room with
+// the custom properties the game gives and sends OnJoinedRoom to the scene's scripts; LeaveRoom sends
+// OnLeftRoom; LoadLevel loads the scene by name.
+using System.Linq;
+using ExitGames.Client.Photon;
 using UnityEngine;
+
+namespace ExitGames.Client.Photon
+{
+	public class Hashtable : System.Collections.Generic.Dictionary<object, object> { }
+}
 
 public class Room
 {
@@ -9,22 +16,32 @@ public class Room
 	public int PlayerCount = 1;
 }
 
-public class Hashtable : System.Collections.Generic.Dictionary<object, object> { }
+public class RoomOptions
+{
+	public Hashtable CustomRoomProperties;
+}
+
+public class TypedLobby { }
 
 public static class PhotonNetwork
 {
 	public static Room room;
-	public static bool connected;
+	public static bool offlineMode;
 	public static bool automaticallySyncScene;
 
+	/// <summary>Offline mode is the only connection the stand-in has.</summary>
+	public static bool connected { get { return offlineMode; } }
 	public static bool connectedAndReady { get { return connected; } }
 	public static bool inRoom { get { return room != null; } }
 
-	/// <summary>What the host calls to put the player in an offline room.</summary>
-	public static void JoinOfflineRoom(Room offlineRoom)
+	/// <summary>The room is joined at once, and the scene's scripts hear of it on the next frame.</summary>
+	public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
 	{
-		connected = true;
-		room = offlineRoom;
+		if (!offlineMode || room != null) return false;
+		room = new Room { CustomProperties = roomOptions.CustomRoomProperties ?? new Hashtable() };
+		Debug.Log("[Photon] created a room: " + string.Join(", ", room.CustomProperties.Select(p => p.Key + " " + p.Value)));
+		Engine.NextFrame(() => Engine.Broadcast("OnJoinedRoom"));
+		return true;
 	}
 
 	public static bool LeaveRoom()
