@@ -131,13 +131,18 @@ public class TutorialController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The loaded tutorial map's config is the step to play.
+	/// The step to play is the saved one when it is a game step on the loaded tutorial map (menu
+	/// steps have negative map IDs), else the map config's own step.
 	/// </summary>
 	public void OnMapLoad()
 	{
 		CollectGameSteps();
 		MapConfig mapConfig = GameStateManager.instance.gameState.MapConfig;
-		currentStepID = mapConfig.TutorialConfig.stepID;
+		TutorialStep saved = FindStep(currentStepID);
+		if (saved == null || saved.mapID != mapConfig.MapID)
+		{
+			currentStepID = mapConfig.TutorialConfig.stepID;
+		}
 		StartStep();
 	}
 

@@ -8,9 +8,10 @@ public class TutorialTests
 {
 	private static TutorialController Tutorial { get { return TutorialController.Instance; } }
 
-	private static void StartTutorial()
+	private static void StartTutorial(int nextStep = 0)
 	{
 		Host.Setup(false, System.IO.Path.Combine(Host.DataDir, "tutorial-seed.json"));
+		GameSparksBackend.Seed.scriptData["get_tutorial_status"]["tutorialStatus"]["nextStep"] = nextStep;
 		Engine.LoadScene(Host.MenuScene);
 		for (int i = 0; i < 100 && Engine.ActiveScene != Host.GameScene; i++)
 		{
@@ -84,6 +85,17 @@ public class TutorialTests
 		TestScene.Play(2, "press Alpha", "move Bravo", "release Bravo");
 		Assert.Equal(2, Tutorial.CurrentStep.stepID);
 		Assert.Equal(3f / 4, Host.Get<TutorialProgressUI>("TutorialProgress").GetComponentInChildren<UnityEngine.UI.Image>().fillAmount, 3);
+	}
+
+	[Fact]
+	public void ATutorialStoppedAtAGameStepGoesOnAtThatStep()
+	{
+		StartTutorial(1);
+
+		Assert.Equal(1, Tutorial.CurrentStep.stepID);
+		Continue();
+		TestScene.Play(2, "drag-card Riflemen Alpha");
+		Assert.Contains(TestScene.Local.Hand, c => c.CardTypeID == 3);
 	}
 
 	[Fact]
