@@ -84,11 +84,6 @@ public class CardInfoPopup : MonoBehaviour
     //Frametick-Methode
     void OnGUI()
     {
-        if (Input.GetKey(KeyCode.P) && Input.GetKeyDown(KeyCode.V))
-        {
-            GameSparksManager.Instance.CreditCurrency("soft_currency", 1000, "debug money");
-        }
-
         if(DataManager.Instance.PlayerInventoryData.LastUpdate > lastInventoryUpdate)
         {
             lastInventoryUpdate = DataManager.Instance.PlayerInventoryData.LastUpdate;
@@ -373,6 +368,17 @@ public class CardInfoPopup : MonoBehaviour
 
     public void Update()
     {
+        // Debug hotkeys, read once a frame, work only in development builds.
+        if (!Debug.isDebugBuild)
+        {
+            return;
+        }
+
+        if (Input.GetKey(KeyCode.P) && Input.GetKeyDown(KeyCode.V))
+        {
+            GameSparksManager.Instance.CreditCurrency("soft_currency", 1000, "debug money");
+        }
+
         if (Input.GetKeyDown(KeyCode.O) && Input.GetKey(KeyCode.Space))
         {
             GameSparksManager.Instance.AddCardToInventory(card.UpgradeCardID, 250);

@@ -39,7 +39,7 @@ public class DebugController : MonoBehaviour {
             _instance = this;
             DontDestroyOnLoad(this.gameObject);
 
-            // Clean start only removes the stored deck of the last saved username; other saved
+            // Clean start only removes the stored deck of the last saved user id; other saved
             // data stays.
             if (cleanStart)
             {

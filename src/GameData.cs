@@ -122,13 +122,14 @@ public class GameData<T>
 
     private void PublishData()
     {
-        foreach (DataCallback dataCallback in dataListeners)
+        // Swapped before calling out, so a callback that calls RequestData adds to the new list
+        // and the list being iterated is not changed.
+        List<DataCallback> tempCallbacks = dataListeners;
+        dataListeners = new List<DataCallback>();
+        foreach (DataCallback dataCallback in tempCallbacks)
         {
             dataCallback(data);
         }
-        // Replaced after the loop rather than cleared, so the list is not changed while it is
-        // being iterated.
-        dataListeners = new List<DataCallback>();
     }
 
     private void PublishResult(bool result, string errorMsg)

@@ -523,6 +523,7 @@ public class GameSparksManager : MonoBehaviour
 
 			} 
 			else {
+				Debug.Log ("ERROR !!");
 			}
 		});
 	}
@@ -551,7 +552,8 @@ public class GameSparksManager : MonoBehaviour
 
 					DataManager.Instance.CancelScheduledEventLocally (id);
 				} 
-				else {
+				else if (ev != null) {
+					ev.waitingForServer = false;
 				}
 			});
 		
@@ -682,8 +684,10 @@ public class GameSparksManager : MonoBehaviour
 
 			DataManager.Instance.PlayerPrivateAccountData.Dirty = true;
 
-			long serverTime = response.ScriptData.GetNumber("serverTime") ?? 0;
-			Utils.ServerTimeDiffInMilliseconds = serverTime - Utils.GetUnixTimeStampFromDate(DateTime.UtcNow);
+			if (!response.HasErrors) {
+				long serverTime = response.ScriptData.GetNumber("serverTime") ?? 0;
+				Utils.ServerTimeDiffInMilliseconds = serverTime - Utils.GetUnixTimeStampFromDate(DateTime.UtcNow);
+			}
 
 			DataManager.Instance.PlayerPrivateAccountData.RequestData ();
 

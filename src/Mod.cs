@@ -742,8 +742,8 @@ public class Mod : TrueSyncBehaviour
             instance = this;
             DontDestroyOnLoad(gameObject);
 
-            // The saved deck key is the string "deck" followed by the username, so it can be
-            // removed only when a username is stored.
+            // The saved deck key is the string "deck" followed by the user id, so it can be
+            // removed only when a user id is stored.
             if(clearCache && PlayerPrefs.HasKey("userID"))
             {
                 string username = PlayerPrefs.GetString("userID");

@@ -73,6 +73,11 @@ public class MenuTests
 
 		Assert.Equal(1 + 1, TestScene.Sent("get_mod"));
 		Assert.Equal(new[] { true, false, false }, results);
+
+		GameData<PlayerProfileData> profile = Data.PlayerProfileData;
+		int calls = 0;
+		profile.RequestData(data => { if (calls++ == 0) profile.RequestData(again => calls++); });
+		Assert.Equal(2, calls);
 	}
 
 	[Fact]
@@ -183,6 +188,10 @@ public class MenuTests
 
 		Assert.Equal(0, TestScene.Sent("add_card"));
 		Assert.False(Host.Scene["CardPackOpenScreen"].activeSelf);
+
+		GameSparksBackend.Seed.failing.Clear();
+		TestScene.Play(2, "click OpenGiftButton");
+		Assert.True(TestScene.Sent("add_card") > 0);
 	}
 
 	[Fact]
@@ -242,6 +251,10 @@ public class MenuTests
 		GameSparksManager.Instance.LoadPlayerScheduledEvents();
 		Engine.Frames(2);
 		Assert.Equal("ev-1", Data.ScheduledEvents.Single().id);
+		GameSparksBackend.Seed.failing.Add("cancel_scheduled_event");
+		GameSparksManager.Instance.CancelScheduledEvent("ev-1");
+		Engine.Frames(2);
+		Assert.False(Data.GetEventByID("ev-1").waitingForServer);
 
 		NotificationController.Instance.SendNotification(3, "icon", "Done", "Your reward is ready", 1000);
 		Assert.Equal("Done", NotificationManager.Shown[3].title);
@@ -260,6 +273,19 @@ public class MenuTests
 		Assert.Equal(1, TestScene.Sent("debit_currency"));
 		Assert.Equal(1, TestScene.Sent("credit_currency"));
 		Assert.Equal(6, GameSparksBackend.Sent.Where(l => l.StartsWith("add_card") && !l.Contains("100")).Sum(l => (int)JObject.Parse(l.Substring(l.IndexOf('{')))["amount"]));
+
+		TestScene.Play(1, "click-card-button Collection Riflemen upgradeButton");
+		Debug.isDebugBuild = false;
+		try
+		{
+			TestScene.Play(1, "key P V", "release-keys P V", "key Space O", "release-keys Space O");
+		}
+		finally
+		{
+			Debug.isDebugBuild = true;
+		}
+		Assert.Equal(1, TestScene.Sent("credit_currency"));
+		Assert.DoesNotContain(GameSparksBackend.Sent, l => l.EndsWith("\"amount\":250}"));
 	}
 
 	[Theory]
