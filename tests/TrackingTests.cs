@@ -80,6 +80,21 @@ public class TrackingTests : IDisposable
 		Assert.Single(server.Of("match", "PvP"));
 		Assert.Equal("user-42", (string)JObject.Parse(server.Of("balancing", "match").Single().Json)["playerID"]);
 		Assert.Single(server.Of("gamesceneload", "gamesceneload"));
+
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("pl-PL");
+		try
+		{
+			Melmera.Tracking.TrackingController.Instance.SendPerformanceData(new Melmera.Tracking.PerformanceStats { avgFPS = 29.5f });
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+		Host.Settle();
+		JObject fps = JObject.Parse(server.Of("performance", "fps")[1].Json);
+		Assert.Equal(29.5, (double)fps["avgFPS"]);
+		Assert.Equal("", (string)fps["playerID"]);
 	}
 
 	[Fact]

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -329,7 +330,7 @@ namespace Melmera.Tracking
             loadData["step"] = step;
             loadData["firstSession"] = SessionData.firstSession;
 
-            StartCoroutine(Upload(loadData, "loading", "loading"));
+            StartCoroutine(Upload(loadData, "loading", "loading", callBack));
         }
 
         public void SendLoadingProcessData(Dictionary<string, object> loginData)
@@ -545,26 +546,26 @@ namespace Melmera.Tracking
         #region privateMethods
 
         /// <summary>
-        /// Values are serialised by their runtime type. int and float are written bare and bool as
-        /// 1 or 0. Everything else, including long and double, goes through ToString() and is
-        /// quoted.
+        /// Values are serialised by their runtime type, numbers in the invariant culture. int and
+        /// float are written bare and bool as 1 or 0. Everything else, including long and double,
+        /// is quoted; null is written as an empty string.
         /// </summary>
         private IEnumerator Upload(Dictionary<string, object> trackedData, string index, string type, OnUploadFinished callBack = null)
         {
             string formData = string.Empty;
             foreach (KeyValuePair<string, object> entry in trackedData)
             {
-                if (typeof(int) == entry.Value.GetType() || typeof(float) == entry.Value.GetType())
+                if (typeof(int) == entry.Value?.GetType() || typeof(float) == entry.Value?.GetType())
                 {
-                    formData += "\"" + EscapeJson(entry.Key) + "\":" + entry.Value + ",";
+                    formData += "\"" + EscapeJson(entry.Key) + "\":" + Convert.ToString(entry.Value, CultureInfo.InvariantCulture) + ",";
                 }
-                else if (typeof(bool) == entry.Value.GetType())
+                else if (typeof(bool) == entry.Value?.GetType())
                 {
                     formData += "\"" + EscapeJson(entry.Key) + "\":" + (((bool)entry.Value) ? 1 : 0) + ",";
                 }
                 else
                 {
-                    formData += "\"" + EscapeJson(entry.Key) + "\":\"" + EscapeJson(entry.Value.ToString()) + "\",";
+                    formData += "\"" + EscapeJson(entry.Key) + "\":\"" + EscapeJson(Convert.ToString(entry.Value, CultureInfo.InvariantCulture)) + "\",";
                 }
 
             }
