@@ -226,15 +226,15 @@ public class TutorialAnimationController : MonoBehaviour
 		float ax = (screenOrigin.x + screenDestination.x) / 2;
 		float ay = (screenOrigin.y + screenDestination.y) / 2;
 
-		// Each end is the direction between the cities turned 180 degrees about Y and scaled to
-		// 150 pixels, placed around the midpoint, so the swipe crosses the connection line.
-		// Coincident cities give zero magnitude and a division by zero.
+		// Each end is the direction between the cities turned 90 degrees in the screen plane
+		// (about Z) and scaled to 150 pixels, placed around the midpoint, so the swipe crosses
+		// the connection line. Coincident cities give zero magnitude and a division by zero.
 		Vector3 from = screenOrigin - screenDestination;
-		from = Quaternion.Euler (0, -180, 0) * from;
+		from = Quaternion.Euler (0, 0, 90) * from;
 		from = (from / from.magnitude) * 150;
 
 		Vector3 to = screenDestination - screenOrigin;
-		to = Quaternion.Euler (0, -180, 0) * to;
+		to = Quaternion.Euler (0, 0, 90) * to;
 		to = (to / to.magnitude) * 150;
 
 		Vector3 HandPointerFrom = new Vector3(from.x + ax,from.y + ay);
@@ -274,7 +274,8 @@ public class TutorialAnimationController : MonoBehaviour
         this.handPointerFrom = start;
         this.handPointerTo = end;
         // Started by name so StopHandPointerAnim can stop it with StopCoroutine by the same
-        // string.
+        // string; a loop still running from an earlier call is stopped first.
+        StopCoroutine("MoveHandPointer");
         StartCoroutine("MoveHandPointer");
         
     }

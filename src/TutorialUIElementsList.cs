@@ -64,7 +64,8 @@ public class TutorialUIElementsList : MonoBehaviour
 		}
 		if (dynamicUIElements != null)
 		{
-
+			// Card views can be destroyed before a lock too, so the same entries are pruned here.
+			dynamicUIElements.RemoveAll(e => e == null || e.GetComponent<Button>() == null);
 			foreach (GameObject element in dynamicUIElements)
 			{
 				Button btn = element.GetComponent<Button>();
@@ -240,8 +241,7 @@ public class TutorialUIElementsList : MonoBehaviour
 		}
 		foreach (GameObject el in elements)
 		{
-			TutorialUIElement tmp = el.GetComponent<TutorialUIElement>();
-			if (tmp != null)
+			foreach (TutorialUIElement tmp in el.GetComponents<TutorialUIElement>())
 			{
 				tutorialUIElements.Remove(tmp);
 			}

@@ -108,6 +108,13 @@ public class TutorialTests
 
 		GameStateManager.GetMap().GetCityByID(22).ChangeOwner(1);
 		Continue();
+		Transform pointer = TutorialPanel.Instance.HandPointer.transform;
+		Vector3 start = pointer.position;
+		Engine.Frame();
+		Vector2 alpha = RectTransformUtility.WorldToScreenPoint(Camera.main, TestScene.City("Alpha").transform.position);
+		Vector2 bravo = RectTransformUtility.WorldToScreenPoint(Camera.main, TestScene.City("Bravo").transform.position);
+		Vector3 swipe = (pointer.position - start).normalized;
+		Assert.Equal(0, swipe.x * (bravo.x - alpha.x) + swipe.y * (bravo.y - alpha.y), 3);
 		TestScene.Play(2, "press segment:100:1", "release segment:100:1");
 
 		Assert.Equal(1, TestScene.Sent("credit_currency {\"currencyShortCode\":\"soft_currency\",\"amount\":20,\"reason\":\"tutorial\"}"));
@@ -124,6 +131,10 @@ public class TutorialTests
 		GameSparksBackend.Seed.scriptData["get_tutorial_status"] = JObject.Parse("{\"tutorialStatus\":{\"hasFinished\":0,\"nextStep\":3}}");
 		Engine.Frames(12);
 		Assert.True(Tutorial.TutorialEnabled);
+		CardUIView[] views = Host.Scene["Collection"].GetComponentsInChildren<CardUIView>();
+		TutorialUIElementsList.Instance.AddDynamicUIElement(views[0]);
+		Object.Destroy(views[0].gameObject);
+		Engine.Frame();
 		Continue();
 
 		Assert.False(Host.Get<UnityEngine.UI.Button>("OpenGiftButton").interactable);
@@ -134,5 +145,15 @@ public class TutorialTests
 		Assert.True(Host.Get<UnityEngine.UI.Button>("OpenGiftButton").interactable);
 		Assert.Equal(1, PlayerPrefs.GetInt("tutorialFinished"));
 		Assert.Equal(1, TestScene.Sent("update_tutorial_status {\"nextStep\":3,\"hasFinished\":1}"));
+
+		TutorialStep step = Tutorial.GetMenuSteps()[0];
+		foreach (int actionID in new[] { 7, 8 })
+		{
+			step.TutorialActions.Add(new TutorialAction { actionID = actionID, cardTypeID = views[1].AssignedCard.CardTypeID, menuActionType = TutorialAction.MenuActionType.ADD_CARD });
+		}
+		TutorialUIElementsList.Instance.AddDynamicUIElement(views[1]);
+		Assert.NotNull(TutorialUIElementsList.Instance.GetTutorialUIElement(step.stepID, 8));
+		TutorialUIElementsList.Instance.RemoveDynamicUIElements(new System.Collections.Generic.List<GameObject> { views[1].addButton.gameObject });
+		Assert.Null(TutorialUIElementsList.Instance.GetTutorialUIElement(step.stepID, 8));
 	}
 }
