@@ -196,7 +196,7 @@ public class AiActionsController : ActionsController {
 
 				InitAiPlayer();
 				initNeeded = false;
-				timePassedAfterLastConnection = UnityEngine.Random.Range(5, 20); //reset...
+				timePassedAfterLastConnection = TSRandom.Range(5, 20); //reset...
 			}
 		}
 
@@ -271,14 +271,14 @@ public class AiActionsController : ActionsController {
     /// </summary>
 	public void ExecuteConnectionAI()
 	{
-        timePassedAfterLastConnection = UnityEngine.Random.Range(0, 10);
+        timePassedAfterLastConnection = TSRandom.Range(0, 10);
 
 		UpdatePossibleConnectionActions();
 		
 		// Skips a random number of top-rated moves so that weaker levels play worse. The int Range
 		// excludes its maximum, so BEGINNER (5 / 2 = 2) skips 0 or 1, and at difficulty 0 or 1 the
 		// best move is always taken.
-		int noOfFreeActionsAvailable = UnityEngine.Random.Range(0, DifficultyValue / 2);
+		int noOfFreeActionsAvailable = TSRandom.Range(0, DifficultyValue / 2);
 		foreach(AiConnectionAction action in possibleConnectionActions){
 			if(noOfFreeActionsAvailable > 0){
 				noOfFreeActionsAvailable --;
@@ -296,7 +296,7 @@ public class AiActionsController : ActionsController {
 
 		// Skips 0 to DifficultyValue - 1 of the best production moves, for example up to 4 on
 		// BEGINNER.
-		int noOfFreeActionsAvailable = UnityEngine.Random.Range(0, DifficultyValue);
+		int noOfFreeActionsAvailable = TSRandom.Range(0, DifficultyValue);
 		foreach(AiProductionAction action in possibleProductionActions)
 		{
 			if(noOfFreeActionsAvailable > 0){

@@ -81,9 +81,9 @@ public class AiProductionAction : AiAction
 		foreach (Connection connection in city.Connections)
 		{
 			if (processedConnections.Contains(connection.ConnectionID)) {
-				// This stops the whole loop for this city at the first connection already counted,
-				// not just that one connection.
-				break;
+				// A connection already counted from an earlier city is skipped; the city's other
+				// connections still count.
+				continue;
 			} else {
 				processedConnections.Add(connection.ConnectionID);
 			}
@@ -133,6 +133,8 @@ public class AiProductionAction : AiAction
 			{
 				if (!processed.Contains(next.LocationID))
 				{
+					// Marked when queued, so a city reached from two queued neighbours is scored once.
+					processed.Add(next.LocationID);
 					queue.Enqueue(next);
 					radiusQueue.Enqueue(currentRadius + 1);
 				}

@@ -20,7 +20,7 @@ public class CameraShaker : MonoBehaviour
             // A size of 50 offsets the camera by 0.5 units on x; z gets the same offset scaled by
             // the random factor.
             float x = shakeAmount / 100f;
-            this.gameObject.transform.position = new Vector3(originalPos.x + x, originalPos.y, originalPos.z + x * Random.Range(-1, 1));
+            this.gameObject.transform.position = new Vector3(originalPos.x + x, originalPos.y, originalPos.z + x * Random.Range(-1, 2));
             // Each interval the sign flips, and every second flip also shrinks the size by one, so
             // 3 runs 3, -3, 2, -2, 1, -1, 0 and then stops.
             if (timer <= 0)
@@ -33,6 +33,11 @@ public class CameraShaker : MonoBehaviour
                 else
                 {
                     shakeAmount *= -1;
+                }
+                if (shakeAmount == 0)
+                {
+                    // The shake has run down, so the camera goes back to where it was.
+                    this.gameObject.transform.position = originalPos;
                 }
                 timer = interval;
             }

@@ -47,6 +47,9 @@ public class CardSlotView: MonoBehaviour, IDropHandler
         {
             Card card = IngameCardBehaviour.selectedItem.assignedCard;
             IngameCardBehaviour.selectedItem.ToggleHighlight();
+            // As on a drop: the range indicator is hidden and nothing is played once the game is over.
+            GameStateManager.instance.rangeIndicator.SetActive(false);
+            if (GameStateManager.instance.gameOver) { return; }
             if (card.ShouldPlayOnMap())
             {
                 Vector3 pos = InputController.instance.GetMousePositionOnMap();

@@ -388,10 +388,10 @@ public class City : TrueSyncBehaviour {
 		bool alreadyApplied = false;
 
 		foreach (CityUpgradeEntry entry in upgrades) {
-			// A repeat card resets the remaining time to a single duration while count grows. That
-			// makes GetUpgradeTimerProgress report count-scaled progress.
+			// A repeat card adds one duration to the remaining time while count grows, so
+			// GetUpgradeTimerProgress reports progress over all stacked durations.
 			if (entry.upgrade.CardTypeID == upgrade.CardTypeID) {
-				entry.durationLeft = upgrade.Duration;
+				entry.durationLeft += upgrade.Duration;
 				alreadyApplied = true;
 				entry.count++;
 				break;

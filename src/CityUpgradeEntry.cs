@@ -1,7 +1,7 @@
 using TrueSync;
 
 /// <summary>
-/// A city upgrade running in a city: a repeated card raises count and resets durationLeft.
+/// A city upgrade running in a city: a repeated card raises count and adds to durationLeft.
 /// </summary>
 public class CityUpgradeEntry
 {

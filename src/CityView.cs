@@ -126,7 +126,7 @@ public class CityView : MonoBehaviour
 
         // The dirty flag is cleared here, so the HP widget is only refreshed once per change, not
         // every frame.
-        if (cityHP != null && city.hitpointsDirty) {
+        if (cityHP != null && city.hitpointsDirty && city.Owner != null) {
             city.hitpointsDirty = false;
             float val = (float)((city.Hitpoints / city.MaxHitpoints).AsFloat());
             cityHP.GetComponent<CityHPView>().SetHP(val, city.Owner.Color);

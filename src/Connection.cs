@@ -243,9 +243,8 @@ public class Connection
 
         this.connectionNodes = new List<Node>();
 
-        // Node spacing reads Mod.Instance directly, with no null check or fallback as the segment
-        // length above has.
-        FP nodeDistance = Mod.Instance.SegmentLength;
+        // Nodes are spaced like the segments, with the same fallback when no mod length is set.
+        FP nodeDistance = segmentLength;
         // One is subtracted so no inner node lands on an end point; e.g. length 0.1 at spacing
         // 0.02 gives floor(5) - 1 = 4 nodes. A road shorter than two spacings yields zero or
         // fewer, so the loop adds none.

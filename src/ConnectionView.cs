@@ -72,6 +72,11 @@ public class ConnectionView : MonoBehaviour
             // road's heading.
             eulers.x = 90;
 
+            // The sprites of an earlier segment count are removed before the new ones are built.
+            if (segmentSprites != null)
+            {
+                segmentSprites.ForEach(old => Destroy(old.gameObject));
+            }
             segmentSprites = new List<SpriteRenderer>();
 
             // Each segment's length is the connection length divided evenly; length 6 over 4

@@ -278,6 +278,7 @@ public class GameMap {
 	/// </summary>
 	public void DestroyMap()
 	{
+		initialized = false;
 		cities = null;
 		units = new List<Unit>();
 		connections = new List<Connection>();

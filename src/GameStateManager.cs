@@ -343,7 +343,7 @@ public class GameStateManager : TrueSyncBehaviour
                 ParticleSystem[] particleSystems = go.GetComponentsInChildren<ParticleSystem>();
                 for (int i = 0; i < particleSystems.Length; ++i)
                 {
-                    if (particleSystems[i].isPlaying)
+                    if (!particleSystems[i].isPlaying)
                     {
                         particleSystems[i].Play();
                     }

@@ -184,7 +184,8 @@ public class MapGraph
     }
 
     /// <summary>
-    /// Self-links are ignored. Any change rebuilds the neighbour cache, but cached paths are kept.
+    /// Self-links are ignored. Any change rebuilds the neighbour cache; cached paths are kept here
+    /// and dropped when a link is removed.
     /// </summary>
     public void CreateConnection(Node node, Node otherNode)
     {
@@ -212,6 +213,8 @@ public class MapGraph
         }
 
         neighbourhoodCache = new Dictionary<Node, List<Node>>();
+        // Cached paths may cross the removed link.
+        pathingCache = new Dictionary<Tuple<Node, Node>, AStarPath>();
     }
     public bool HasConnection(Node node, Node otherNode)
     {
@@ -372,7 +375,7 @@ public class MapGraph
         int bestCount = Int32.MaxValue;
         // When no clean route exists, the fallback whose end is nearest the target wins, and one
         // that is a single step away is taken at once. The returned path stops at that fallback
-        // node. With no fallback the result is empty.
+        // node. With no fallback that reaches the target the result is empty.
         int bestIndex = -1;
         for (int i = 0; i < forbiddenPaths.Count; i++)
         {
@@ -382,7 +385,7 @@ public class MapGraph
             if (nodes.Count == 2)
             {
                 return forbiddenPaths[i].AsNodeList();
-            }else if(nodes.Count < bestCount)
+            }else if(nodes.Count > 0 && nodes.Count < bestCount)
             {
                 bestCount = nodes.Count;
                 bestIndex = i;

@@ -94,7 +94,8 @@ public class MapView : MonoBehaviour
                 SphereCollider oldCol = go.GetComponent<SphereCollider>();
                 Destroy(oldCol);
                 
-                city.gameObject.AddComponent<SphereCollider>();
+                if (city.gameObject.GetComponent<SphereCollider>() == null)
+                    city.gameObject.AddComponent<SphereCollider>();
                 SphereCollider collider = city.gameObject.GetComponent<SphereCollider>();
                 collider.radius = 0.5f;
 
@@ -263,7 +264,8 @@ public class MapView : MonoBehaviour
         {
             // With no direction, the previous animator value is kept so the unit does not snap to
             // a default facing.
-            return unit.UnitView.gameObject.GetComponent<Animator>().GetFloat("direction");
+            GameObject animated = unit.UnitView.Animator == null ? unit.UnitView.gameObject : unit.UnitView.Animator;
+            return animated.GetComponent<Animator>().GetFloat("direction");
         }
     }
 

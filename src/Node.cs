@@ -235,7 +235,7 @@ public class Node
     {
         get
         {
-            return type == NodeType.CONNECTION;
+            return type != NodeType.CONNECTION;
         }
     }
 

@@ -197,8 +197,9 @@ public class Player
 		if (currentDeck.Count > 0)
 		{
 			// With the tutorial active, cards always come off the front in deck order, so each
-			// draw is predictable.
-			int randomIndex = TutorialController.Instance.TutorialEnabled ? 0 : UnityEngine.Random.Range(0, currentDeck.Count);
+			// draw is predictable. The AI, which every peer runs in the synced update, draws with
+			// the synced random.
+			int randomIndex = TutorialController.Instance.TutorialEnabled ? 0 : AiPlayer ? TSRandom.Range(0, currentDeck.Count) : UnityEngine.Random.Range(0, currentDeck.Count);
 
 		    drawnCard = currentDeck[randomIndex];
 			currentDeck.RemoveAt(randomIndex);
@@ -233,8 +234,8 @@ public class Player
 			maxHandSize = TutorialController.Instance.UnlockedCards;
 		}
 
-		// Draw new cards until the player's hand is full
-		while(Hand.Count < maxHandSize)
+		// Draw new cards until the player's hand is full or no card is left to draw
+		while(Hand.Count < maxHandSize && Deck.Count + UsedDeck.Count > 0)
 		{
 			Hand.Add(DrawCard());
 			newCardsDrawn = true;

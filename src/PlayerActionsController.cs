@@ -60,7 +60,7 @@ public class PlayerActionsController : ActionsController {
 
         if (DebugController.Instance.IsSinglePlayerDebugMode()) {
             RegisterPlayerLeaderboardData(new LeaderboardEntryData(10, 1, 0, 0, 43, 1400));
-        } else {
+        } else if (DataManager.Instance) {
             DataManager.Instance.LeaderBoardEntryData.RequestData(OnLeaderboardEntryFetched);
         }
     }

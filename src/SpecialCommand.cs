@@ -37,10 +37,10 @@ public class SpecialCommand : Card {
     }
 
     /// <summary>
-    /// timeAdded is a millisecond timestamp of the wall clock.
+    /// timeAdded is a millisecond time of the synchronised game clock.
     /// </summary>
     public bool IsValid(long timeAdded) {
-        long now = Utils.GetUnixTimeStampFromDate(DateTime.Now);
+        long now = (long)(TrueSyncManager.Time * 1000);
         return now - timeAdded < (long)(duration * 1000);
     }
 

@@ -155,12 +155,12 @@ public class Unit {
 	public class SpecialCommandEntry {
 
 		public SpecialCommand command; /* content to the command */
-		public long timeAdded; /* unix timestamp in milliseconds when the command was added */
+		public long timeAdded; /* synced game time in milliseconds when the command was added */
 
 		public SpecialCommandEntry (SpecialCommand command) {
 			this.command = command;
-			// The timestamp comes from the wall clock, not from the synchronised game time.
-			this.timeAdded = Utils.GetUnixTimeStampFromDate(DateTime.Now);
+			// The time comes from the synchronised game clock, so every peer agrees on it.
+			this.timeAdded = (long)(TrueSyncManager.Time * 1000);
 		}
 	}
 	public List<SpecialCommandEntry> specialCommands; /* special character commands including the id of the command when it was added */

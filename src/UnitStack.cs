@@ -166,7 +166,7 @@ public class UnitStack {
         if (CanAddUnit(unit)) {
             if (unit.Stack != this) {
                 // remove from the old location
-                bool removed = unit.Stack.RemoveUnit(unit);
+                bool removed = unit.Stack == null || unit.Stack.RemoveUnit(unit);
                 if (!removed) {
                     return false;
                 }

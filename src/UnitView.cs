@@ -98,7 +98,7 @@ public class UnitView : MonoBehaviour {
 			}
 			
 			// Change the unit's hpbar color to his player's color
-			if(UnitHPBar)
+			if(UnitHPBar && player != null)
 			{
 			
 				SpriteRenderer[] childSpriteRenderers = UnitHPBar.GetComponentsInChildren<SpriteRenderer>();

@@ -31,4 +31,31 @@ public class MapTests
 		Assert.True(south.GetConnectionToCity(4).IsActive(5));
 		Assert.False(south.GetConnectionToCity(4).IsActive(4));
 	}
+
+	[Fact]
+	public void RoutesKeepToLiveLinksAndAnUnreachableTargetHasNone()
+	{
+		TestScene.StartMatch();
+		GameMap map = GameStateManager.GetMap();
+		MapGraph graph = map.MapGraph;
+		Node north = map.GetCityByID(1).CenterNode, south = map.GetCityByID(5).CenterNode;
+
+		System.Collections.Generic.List<Node> route = graph.AStar(north, south);
+		graph.RemoveConnection(route[0], route[1]);
+		System.Collections.Generic.List<Node> detour = graph.AStar(north, south);
+		Assert.All(detour.Skip(1).Zip(detour, (next, previous) => graph.HasConnection(previous, next)), Assert.True);
+
+		Node island = graph.CreateCityNode(new TSVector(9, 0, 9), 99, Node.NodeType.CENTER);
+		Assert.Empty(graph.AStar(north, island, new System.Collections.Generic.List<Node.NodeType> { Node.NodeType.INNER }));
+	}
+
+	[Fact]
+	public void WithNoSegmentLengthSetRoadsAreCutInTheDefaultLength()
+	{
+		Host.Overrides.Add(("Mod", "Mod", "segmentLength", 0));
+		TestScene.StartMatch();
+
+		Connection road = GameStateManager.GetMap().GetConnectionByID(100);
+		Assert.Equal((int)System.Math.Floor(road.Length.AsFloat() / 0.02f) - 1, road.ConnectionNodes.Count);
+	}
 }

@@ -24,6 +24,7 @@ public class MatchTests
 	public void ThePlayButtonEntersAnArenaRoomOfItsMapAndLoadsTheGameScene()
 	{
 		TestScene.StartMenu();
+		PlayerPrefs.SetString("deckuser-42", "{\"deck\":[1,2]}");
 
 		TestScene.Play(0, "click PlayButton");
 
@@ -34,6 +35,7 @@ public class MatchTests
 		Engine.Frames(5);
 		Assert.Same(Host.Get<MapView>("Map2"), GameStateManager.instance.gameState.MapConfig.mapObject);
 		Assert.Equal(Host.Scene["Map2"].GetComponentsInChildren<City>().Length, Map.GetCities().Count);
+		Assert.Equal(new[] { 1, 2 }, TestScene.Local.Hand.Select(c => c.CardTypeID).OrderBy(id => id));
 	}
 
 	[Fact]
@@ -183,6 +185,10 @@ public class MatchTests
 		TestScene.Play(2, "click-card Riflemen", "click-map Northport");
 		Assert.Equal(queued + 1, own.productionQueue.Count);
 		Assert.Null(IngameCardBehaviour.selectedItem);
+
+		// The rush lasts its 20 seconds of game time.
+		Engine.Frames(200);
+		Assert.Equal(1, unit.GetSpeedEffectsFactor().AsInt());
 	}
 
 	[Fact]
@@ -202,22 +208,60 @@ public class MatchTests
 		Assert.True(near.CurrentHitPoints < near.HitPoints);
 	}
 
+	/// <summary>Plays a debug match with the engine's own random seeded as given and returns the cards and roads it logged.</summary>
+	private static string PlayAIMatch(int engineSeed)
+	{
+		TestScene.StartGame();
+		UnityEngine.Random.InitState(engineSeed);
+		var log = new System.IO.StringWriter();
+		System.Console.SetOut(log);
+		Engine.Frames(305);
+		System.Console.SetOut(new System.IO.StreamWriter(System.Console.OpenStandardOutput()) { AutoFlush = true });
+		return string.Join("\n", log.ToString().Split('\n').Where(l => l.Contains("Connection established") || l.Contains("applied to city")));
+	}
+
 	[Fact]
 	public void TheAIRegistersItsNameOpensRoadsAndPlaysProductionCards()
 	{
-		TestScene.StartMatch();
+		string moves = PlayAIMatch(1);
 		Player ai = InputController.instance.opponentPlayerController.player;
-
-		var log = new System.IO.StringWriter();
-		System.Console.SetOut(log);
-		Engine.Frames(300);
-		System.Console.SetOut(new System.IO.StreamWriter(System.Console.OpenStandardOutput()) { AutoFlush = true });
 
 		Assert.True(ai.AiPlayer);
 		Assert.Equal("General Bot", ai.Name);
 		Assert.Equal("General Bot", Host.Get<IngameTopBarPanel>("IngameTopBarPanel").player2Name.text);
 		Assert.Contains(Map.GetConnections(), c => (c.GetCityA().OwnerID == 2 && c.CityAToBActive) || (c.GetCityB().OwnerID == 2 && c.CityBToAActive));
-		Assert.Contains("applied to city Southwick", log.ToString());
+		Assert.Contains("applied to city Southwick", moves);
+		// The AI draws and decides with the synced random alone, as every peer must.
+		Assert.Equal(moves, PlayAIMatch(2));
+	}
+
+	[Fact]
+	public void TheAIScoresAnEnemyUnitOnceAtTheDistanceOfTheFirstCityThatReachesIt()
+	{
+		Host.Overrides.Add(("Mod", "Mod", "stopAI", true));
+		TestScene.StartMatch();
+		ActionsController ai = InputController.instance.opponentPlayerController;
+		ai.player.ActionPoints = 10;
+		City northport = Map.GetCityByID(1), riverside = Map.GetCityByID(2), southwick = Map.GetCityByID(5);
+		southwick.Production = null;
+		Unit enemy = new Unit(Mod.Instance.GetUnitClass(1), 1, northport.CenterNode.Position, 1);
+		System.Func<City, UnitStack, float> score = (city, stack) =>
+		{
+			var tanks = new AiProductionAction(city, (Production)TestScene.Card(2));
+			if (stack != null) Assert.True(stack.AddUnit(enemy));
+			tanks.UpdateActionValue(ai);
+			enemy.Stack?.RemoveUnit(enemy);
+			return tanks.ActionValue.AsFloat();
+		};
+
+		// Northport lies two roads from Southwick, behind Riverside and behind Hilltop: it weighs half of Riverside.
+		float none = score(southwick, null);
+		Assert.Equal(score(southwick, riverside.Stack) - none, 2 * (score(southwick, northport.Stack) - none), 3);
+
+		// From Riverside, Northport's second road counts at Northport's weight, though its first was counted already.
+		riverside.ChangeOwner(2);
+		none = score(riverside, null);
+		Assert.Equal(score(riverside, northport.Stack) - none, score(riverside, Map.GetConnectionByID(101).Segments[1]) - none, 3);
 	}
 
 	[Fact]

@@ -108,6 +108,9 @@ namespace TrueSync
 
 		public static void Init(int seed) { generator = new System.Random(seed); }
 
+		/// <summary>An int in [min, max); an empty range gives min.</summary>
+		public static int Range(int min, int max) { return max <= min ? min : generator.Next(min, max); }
+
 		/// <summary>A value in [min, max) in steps of a thousandth.</summary>
 		public static FP Range(float min, float max)
 		{

@@ -71,6 +71,8 @@ namespace TrueSync
 	{
 		/// <summary>The fixed synced step; one synced tick runs in each fixed update.</summary>
 		public static FP DeltaTime = FP.One / 10;
+		/// <summary>The synced time: DeltaTime for each tick run so far.</summary>
+		public static FP Time { get; private set; }
 		public static TSPlayerInfo localPlayer = new TSPlayerInfo(1, "local");
 
 		private readonly List<TrueSyncBehaviour> joined = new List<TrueSyncBehaviour>();
@@ -117,6 +119,7 @@ namespace TrueSync
 				Run(b.OnSyncedUpdate);
 			}
 			TrueSyncInput.reading = null;
+			Time += DeltaTime;
 		}
 
 		/// <summary>A behaviour's exception is logged and the tick goes on with the next one.</summary>
