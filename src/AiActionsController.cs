@@ -221,8 +221,8 @@ public class AiActionsController : ActionsController {
         //Trick
         if (this.player.ActionPoints >= 10 && playerCardActionCount <= 5)
         {
-            player.ActionPoints -= (int)diffValue;
-            playerCardActionCount = 10 - (int)diffValue;
+            player.ActionPoints -= diffValue;
+            playerCardActionCount = 10 - diffValue;
         }
 
         // Enemy connection commands raise this counter, and the AI answers with one connection

@@ -26,7 +26,7 @@ public class AiProductionAction : AiAction
 	{
 		City city = GameStateManager.GetMap().GetCityByID(cityID);
 		FP freeCapacity = city.Stack.GetMaxStackSize() - city.Stack.GetStackSize();
-		FP freeCapacityFactor = (FP)1;
+		FP freeCapacityFactor = 1;
 		
 		// If the city can not produce anymore, don't use it
 		if (freeCapacity == FP.Zero)

@@ -149,7 +149,7 @@ public class CardPackOpenScreen : MonoBehaviour
             sumFactor += currentCard.GiftChanceFactor;
         }
 
-        float percentage = (float)card.GiftChanceFactor / (float)sumFactor * (float)amountCards;
+        float percentage = (float)card.GiftChanceFactor / sumFactor * amountCards;
         float inventoryAmount = cardInventory[cardID];
         if (isGift && inventoryAmount == 0 && DataManager.Instance.giveSessionBonus)
         {

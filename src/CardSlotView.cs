@@ -22,7 +22,7 @@ public class CardSlotView: MonoBehaviour, IDropHandler
                 Vector3 pos = InputController.instance.GetMousePositionOnMap();
                 // Map positions are sent as integers in thousandths, rounded up, so every peer
                 // gets the same values; x = 1.2345 becomes 1235.
-                InputController.instance.OnApplyCardInputGiven((int)Mathf.CeilToInt((pos.x * 1000)), (int)Mathf.CeilToInt(pos.z * 1000), card);
+                InputController.instance.OnApplyCardInputGiven(Mathf.CeilToInt((pos.x * 1000)), Mathf.CeilToInt(pos.z * 1000), card);
             }
             else
             {
@@ -53,7 +53,7 @@ public class CardSlotView: MonoBehaviour, IDropHandler
             if (card.ShouldPlayOnMap())
             {
                 Vector3 pos = InputController.instance.GetMousePositionOnMap();
-                InputController.instance.OnApplyCardInputGiven((int)Mathf.CeilToInt((pos.x * 1000)), (int)Mathf.CeilToInt((pos.z * 1000)), card);
+                InputController.instance.OnApplyCardInputGiven(Mathf.CeilToInt((pos.x * 1000)), Mathf.CeilToInt((pos.z * 1000)), card);
             }
             else
             {

@@ -113,8 +113,8 @@ public class City : TrueSyncBehaviour {
 		// Places innerCircleSegmentCount nodes evenly on a circle of CityRadius, starting at the
 		// offset angle. With 10 segments the step is 2π/10, about 0.628 rad (36°).
 		for (int i = 0; i < innerCircleSegmentCount; i++) {
-			var x = (tsTransform.position.x + Mod.Instance.CityRadius * TSMath.Cos(innerCircleOffsetDegree + i * 2 * TSMath.Pi / (FP)innerCircleSegmentCount));
-			var z = (tsTransform.position.z + Mod.Instance.CityRadius * TSMath.Sin(innerCircleOffsetDegree + i * 2 * TSMath.Pi / (FP)innerCircleSegmentCount));
+			var x = (tsTransform.position.x + Mod.Instance.CityRadius * TSMath.Cos(innerCircleOffsetDegree + i * 2 * TSMath.Pi / innerCircleSegmentCount));
+			var z = (tsTransform.position.z + Mod.Instance.CityRadius * TSMath.Sin(innerCircleOffsetDegree + i * 2 * TSMath.Pi / innerCircleSegmentCount));
 			var newNode = GameStateManager.GetMap().MapGraph.CreateCityNode(new TSVector(x, 0, z), locationID, Node.NodeType.INNER);
 			innerCircle.Add(newNode);
 		}
@@ -125,8 +125,8 @@ public class City : TrueSyncBehaviour {
 		// The default outer offset of 0.314159 rad is half of the 36° step for 10 segments, so
 		// outer nodes sit between the inner ones when both counts are 10.
 		for (int i = 0; i < outerCircleSegmentCount; i++) {
-			var x = (tsTransform.position.x + Mod.Instance.CityOuterRadius * TSMath.Cos(outerCircleOffsetDegree + i * 2 * TSMath.Pi / (FP)outerCircleSegmentCount));
-			var z = (tsTransform.position.z + Mod.Instance.CityOuterRadius * TSMath.Sin(outerCircleOffsetDegree + i * 2 * TSMath.Pi / (FP)outerCircleSegmentCount));
+			var x = (tsTransform.position.x + Mod.Instance.CityOuterRadius * TSMath.Cos(outerCircleOffsetDegree + i * 2 * TSMath.Pi / outerCircleSegmentCount));
+			var z = (tsTransform.position.z + Mod.Instance.CityOuterRadius * TSMath.Sin(outerCircleOffsetDegree + i * 2 * TSMath.Pi / outerCircleSegmentCount));
 			var newNode = GameStateManager.GetMap().MapGraph.CreateCityNode(new TSVector(x, 0, z), locationID, Node.NodeType.OUTER);
 			outerCircle.Add(newNode);
 		}

@@ -111,11 +111,11 @@ public class CityView : MonoBehaviour
             hpBar.color = city.Owner.Color;
             // Both hitpoint values are fixed-point, so the ratio is taken before converting to
             // float.
-            hpBar.fillAmount = (float)((city.Hitpoints / city.MaxHitpoints).AsFloat());
+            hpBar.fillAmount = (city.Hitpoints / city.MaxHitpoints).AsFloat();
 
             // Scale grows with the square root of max hitpoints relative to the mod's base value,
             // so a city with 4x base hitpoints draws at 2x size.
-            Vector3 targetScale = Vector3.one * Mathf.Sqrt((float)(city.MaxHitpoints / Mod.Instance.CityHitPoints).AsFloat());
+            Vector3 targetScale = Vector3.one * Mathf.Sqrt((city.MaxHitpoints / Mod.Instance.CityHitPoints).AsFloat());
             // Moving 10% of the way per frame, scaled by Utils.TimeScale, eases toward the target
             // instead of snapping.
             targetScale = Vector3.Lerp(hpBar.gameObject.transform.localScale, targetScale, 0.1f * Utils.TimeScale);
@@ -128,14 +128,14 @@ public class CityView : MonoBehaviour
         // every frame.
         if (cityHP != null && city.hitpointsDirty && city.Owner != null) {
             city.hitpointsDirty = false;
-            float val = (float)((city.Hitpoints / city.MaxHitpoints).AsFloat());
+            float val = (city.Hitpoints / city.MaxHitpoints).AsFloat();
             cityHP.GetComponent<CityHPView>().SetHP(val, city.Owner.Color);
         }
 
         if (cityBG) {
             // Same square-root rule as the HP bar; with a stack size of 20 against a mod maximum
             // of 5 the background draws at twice size.
-            Vector3 targetScale = Vector3.one * Mathf.Sqrt((float)(1.0f * city.MaxStackSize / Mod.Instance.CityStackMaxSize));
+            Vector3 targetScale = Vector3.one * Mathf.Sqrt(1.0f * city.MaxStackSize / Mod.Instance.CityStackMaxSize);
             targetScale = Vector3.Lerp(cityBG.gameObject.transform.localScale, targetScale, 0.1f * Utils.TimeScale);
             cityBG.gameObject.transform.localScale = targetScale;
             Player p = city.Owner;

@@ -510,7 +510,7 @@ public class GameSparksManager : MonoBehaviour
 	{
 		new LogEventRequest ()
 		.SetEventKey ("add_scheduled_event")
-			.SetEventAttribute ("eventType", (int)eventTypeID)
+			.SetEventAttribute ("eventType", eventTypeID)
 			.SetEventAttribute ("eventData", eventDataJson)
 			.SetEventAttribute ("duration", duration)
 

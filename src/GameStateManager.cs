@@ -471,7 +471,7 @@ public class GameStateManager : TrueSyncBehaviour
                 // timeElapsed in the report is the total, e.g. the third report says 90.
                 if (timeElapsed >= 30)
                 {
-                    float avgFPS = ((float)frames) / timeElapsed;
+                    float avgFPS = frames / timeElapsed;
                     PerformanceStats stats = new PerformanceStats();
                     stats.avgFPS = avgFPS;
                     stats.minFPS = minFPS;

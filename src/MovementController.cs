@@ -149,7 +149,7 @@ public class MovementController : TrueSyncBehaviour {
                 string effectName = "ps_dead_effect_" + unit.UnitClass.ClassID;
                 if (!GameStateManager.instance.CreatePooledParticleSystem(effectName, unit.UnitView.transform.position, Quaternion.identity)) {
 
-                    GameObject deadEffect = (GameObject) GameObject.Instantiate(unit.UnitView.deadEffect, unit.UnitView.transform.position, Quaternion.identity);
+                    GameObject deadEffect = GameObject.Instantiate(unit.UnitView.deadEffect, unit.UnitView.transform.position, Quaternion.identity);
 
                     GameStateManager.instance.initNewObject++;
 

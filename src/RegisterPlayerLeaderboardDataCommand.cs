@@ -24,14 +24,14 @@ public class RegisterPlayerLeaderboardDataCommand : PlayerCommand
     /// Rebuilds the command on receiving clients from the synced input slots; slots 1 to 7 must
     /// match the order written in InitializeCommand.
     /// </summary>
-    public RegisterPlayerLeaderboardDataCommand() : base(TrueSyncInput.GetInt((byte)1))
+    public RegisterPlayerLeaderboardDataCommand() : base(TrueSyncInput.GetInt(1))
     {
-        this.score = TrueSyncInput.GetInt((byte)2);
-        this.win = TrueSyncInput.GetInt((byte)3);
-        this.lost = TrueSyncInput.GetInt((byte)4);
-        this.draw = TrueSyncInput.GetInt((byte)5);
-        this.rank = TrueSyncInput.GetInt((byte)6);
-        this.elo = TrueSyncInput.GetInt((byte)7);
+        this.score = TrueSyncInput.GetInt(2);
+        this.win = TrueSyncInput.GetInt(3);
+        this.lost = TrueSyncInput.GetInt(4);
+        this.draw = TrueSyncInput.GetInt(5);
+        this.rank = TrueSyncInput.GetInt(6);
+        this.elo = TrueSyncInput.GetInt(7);
     }
 
     public override bool InitializeCommand()

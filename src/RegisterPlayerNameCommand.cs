@@ -14,9 +14,9 @@ public class RegisterPlayerNameCommand : PlayerCommand
     /// Receiving side of the sync: slot 1 is the player id and slot 2 the name, as written by
     /// InitializeCommand.
     /// </summary>
-    public RegisterPlayerNameCommand() : base(TrueSyncInput.GetInt((byte)1))
+    public RegisterPlayerNameCommand() : base(TrueSyncInput.GetInt(1))
     {
-        this.playerName = TrueSyncInput.GetString((byte)2);
+        this.playerName = TrueSyncInput.GetString(2);
     }
 
     public override bool InitializeCommand()

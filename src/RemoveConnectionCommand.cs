@@ -31,10 +31,10 @@ public class RemoveConnectionCommand : PlayerCommand
     /// <summary>
     /// Reads player, connection and segment ids from slots 1 to 3, mirroring InitializeCommand.
     /// </summary>
-    public RemoveConnectionCommand() : base(TrueSyncInput.GetInt((byte)1))
+    public RemoveConnectionCommand() : base(TrueSyncInput.GetInt(1))
     {
-        this.connectionID = TrueSyncInput.GetInt((byte)2);
-        this.segmentIndex = TrueSyncInput.GetInt((byte)3);
+        this.connectionID = TrueSyncInput.GetInt(2);
+        this.segmentIndex = TrueSyncInput.GetInt(3);
     }
 
     public override bool InitializeCommand()

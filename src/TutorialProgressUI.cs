@@ -39,7 +39,7 @@ public class TutorialProgressUI : MonoBehaviour {
 			int stepCount = TutorialController.Instance.NumSteps;
 
 			// Step ids count from 0, so step 4 of 10 fills 50 percent.
-			progressBarImage.fillAmount = (float)(lastStep + 1) / ((float)stepCount);
+			progressBarImage.fillAmount = (float)(lastStep + 1) / stepCount;
 		}
 
 		

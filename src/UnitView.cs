@@ -144,7 +144,7 @@ public class UnitView : MonoBehaviour {
 			unitAnimator.SetBool("walk", moving);
 			unitAnimator.SetBool("shoot", (!moving && attacking));
             unitAnimator.SetBool("idle", (!moving && !attacking));
-			unitAnimator.SetFloat("direction", (float) CalculateUnitDirection(unit, unit.GetFaceDirection()));
+			unitAnimator.SetFloat("direction", CalculateUnitDirection(unit, unit.GetFaceDirection()));
 			
 			// Apply the unit hp bar
 			
@@ -257,13 +257,13 @@ public class UnitView : MonoBehaviour {
 				if (unit.UnitClass.UnitPrefabBlue != null  && unit.UnitClass.UnitPrefabRed != null) {
 					// With no local player controller, every unit uses the red prefab.
 					if (InputController.instance.localPlayerController != null && InputController.instance.localPlayerController.PlayerID == ownerID) {
-						v = (GameObject)GameObject.Instantiate(unit.UnitClass.UnitPrefabBlue.gameObject);
+						v = GameObject.Instantiate(unit.UnitClass.UnitPrefabBlue.gameObject);
 					} else {
-						v = (GameObject)GameObject.Instantiate(unit.UnitClass.UnitPrefabRed.gameObject);
+						v = GameObject.Instantiate(unit.UnitClass.UnitPrefabRed.gameObject);
 					}
 				}
 				 else {
-					v = (GameObject)GameObject.Instantiate(unit.UnitClass.UnitPrefab.gameObject);
+					v = GameObject.Instantiate(unit.UnitClass.UnitPrefab.gameObject);
 				}
 				GameStateManager.instance.initNewObject++;
 				
