@@ -40,12 +40,12 @@ public class City : TrueSyncBehaviour {
 	private int ownerID = 0;
 
 	[SerializeField]
-	private int innerCircleSegmentCount = 10; //only divisible by 2
+	private int innerCircleSegmentCount = DEFAULT_INNER_CIRCLE_SEGMENT_COUNT; //only divisible by 2
 	[SerializeField]
 	private FP innerCircleOffsetDegree = 0f;
 
 	[SerializeField]
-	private int outerCircleSegmentCount = 10; //only divisible by 2
+	private int outerCircleSegmentCount = DEFAULT_OUTER_CIRCLE_SEGMENT_COUNT; //only divisible by 2
 	[SerializeField]
 	private FP outerCircleOffsetDegree = (FP)0.314159;
 

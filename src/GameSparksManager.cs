@@ -306,7 +306,7 @@ public class GameSparksManager : MonoBehaviour
 			opponentELO = InputController.instance.opponentPlayerController.player.LeaderboardEntry.elo;
 		}
 
-		ELORating.MatchResult result = (ELORating.MatchResult)(win == 1 ? 0 : (draw == 1 ? 2 : 1));
+		ELORating.MatchResult result = win == 1 ? ELORating.MatchResult.WIN : (draw == 1 ? ELORating.MatchResult.DRAW : ELORating.MatchResult.LOST);
 		MatchStatistics statistics = GameStateManager.instance.stats;
 
 		statistics.result = result;

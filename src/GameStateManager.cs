@@ -21,7 +21,7 @@ public class GameStateManager : TrueSyncBehaviour
     public int currentID = 1;
     public bool gameOver = false;
 
-    public FP timeLeft = 5 * 60; // seconds -> 5 minutes
+    public FP timeLeft = MapConfig.DEFAULT_MATCH_DURATION; // seconds -> 5 minutes
     public int winnerID = Player.neutralPlayerID;
     public float speedFactor = 1f;
 

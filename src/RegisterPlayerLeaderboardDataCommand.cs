@@ -38,7 +38,7 @@ public class RegisterPlayerLeaderboardDataCommand : PlayerCommand
     {
         // Slot 0 holds the command id read by the factory; slots 1 to 7 carry player id, score,
         // win, lost, draw, rank and elo in that fixed order.
-        TrueSyncInput.SetInt(0, 6);
+        TrueSyncInput.SetInt(0, (int) PlayerCommandFactory.PLAYER_COMMAND_IDS.REGISTER_PLAYER_LEADERBOARD_DATA);
         TrueSyncInput.SetInt(1, this.PlayerID);
         TrueSyncInput.SetInt(2, this.score);
         TrueSyncInput.SetInt(3, this.win);

@@ -23,7 +23,7 @@ public class RegisterPlayerNameCommand : PlayerCommand
     {
         // Slot 0 is the command id; changing the slot layout here requires the same change in the
         // parameterless constructor.
-        TrueSyncInput.SetInt(0, 1);
+        TrueSyncInput.SetInt(0, (int) PlayerCommandFactory.PLAYER_COMMAND_IDS.REGISTER_PLAYER);
         TrueSyncInput.SetInt(1, this.PlayerID);
         TrueSyncInput.SetString(2, this.playerName);
         return true;

@@ -41,7 +41,7 @@ public class RemoveConnectionCommand : PlayerCommand
     {
         // Slot 0 carries the command id; slots 1 to 3 hold player id, connection id and segment
         // index.
-        TrueSyncInput.SetInt(0, 3);
+        TrueSyncInput.SetInt(0, (int) PlayerCommandFactory.PLAYER_COMMAND_IDS.REMOVE_CONNECTION);
         TrueSyncInput.SetInt(1, this.PlayerID);
         TrueSyncInput.SetInt(2, this.connectionID);
         TrueSyncInput.SetInt(3, this.segmentIndex);
