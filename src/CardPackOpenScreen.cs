@@ -132,8 +132,7 @@ public class CardPackOpenScreen : MonoBehaviour
             return consideredRange[Random.Range(0, consideredRange.Count)];
         }
 
-        int randomCardId = chanceRange[Random.Range(0, chanceRange.Count)];
-        return randomCardId;
+        return chanceRange[Random.Range(0, chanceRange.Count)];
 
     }
 

@@ -30,8 +30,7 @@ public class CityUpgradeTimer : MonoBehaviour
     {
         if (progressImage && city != null)
         {
-            float courseForFillValue = city.GetUpgradeTimerProgress(cityUpgrade).AsFloat();
-            progressImage.fillAmount = courseForFillValue;
+            progressImage.fillAmount = city.GetUpgradeTimerProgress(cityUpgrade).AsFloat();
             progressImage.color = city.Owner.Color;
         }
     }

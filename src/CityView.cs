@@ -128,8 +128,7 @@ public class CityView : MonoBehaviour
         // every frame.
         if (cityHP != null && city.hitpointsDirty && city.Owner != null) {
             city.hitpointsDirty = false;
-            float val = (city.Hitpoints / city.MaxHitpoints).AsFloat();
-            cityHP.GetComponent<CityHPView>().SetHP(val, city.Owner.Color);
+            cityHP.GetComponent<CityHPView>().SetHP((city.Hitpoints / city.MaxHitpoints).AsFloat(), city.Owner.Color);
         }
 
         if (cityBG) {

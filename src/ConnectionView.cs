@@ -112,9 +112,7 @@ public class ConnectionView : MonoBehaviour
 
             // Capacity is derived from the first segment only, so all segments are assumed to
             // share it.
-            int visualCapacity = con.Segments[0].MaxMoveStackSize - 1;
-
-            int capacity = visualCapacity;
+            int capacity = con.Segments[0].MaxMoveStackSize - 1;
             int multiplier = 1;
             // Capacities beyond the sprite range reuse the last sprite and widen the road instead;
             // with 4 sprites and capacity 6, multiplier becomes 4 and width eases toward 0.625.
@@ -128,7 +126,6 @@ public class ConnectionView : MonoBehaviour
             {
 
 
-                Segment seg = con.Segments[i];
                 SpriteRenderer sprite = segmentSprites[i];
 
 

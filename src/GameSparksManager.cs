@@ -445,7 +445,7 @@ public class GameSparksManager : MonoBehaviour
 			randAmountToGift--;
 
 
-			int randIndex = UnityEngine.Random.Range (0, cardTypeIdWithChances.Count);;
+			int randIndex = UnityEngine.Random.Range (0, cardTypeIdWithChances.Count);
 			randomCardsToGift.Add (cardTypeIdWithChances [randIndex]);
 
 		}
@@ -577,7 +577,7 @@ public class GameSparksManager : MonoBehaviour
 				if (pendingAddCardActionsCount == 0) {
 					DataManager.Instance.PlayerInventoryData.RequestData ();
 				}
-			});;
+			});
 	}
 
 	public void RemoveCardFromInventory(int cardID, int amount)
@@ -598,7 +598,7 @@ public class GameSparksManager : MonoBehaviour
 
                 Debug.Log ("There are errors ");
 			}
-		});;
+		});
 	}
 
 
@@ -672,7 +672,7 @@ public class GameSparksManager : MonoBehaviour
 				else {
 					Debug.Log ("Award XP Failed.. ");
 				}
-			});;
+			});
 	}
 
 	public delegate void PackCallback (int packID);

@@ -30,7 +30,6 @@
         public string GetFieldNameForKibana()
         {
             // Removes spaces from the step name so it can be used as a field name.
-            string s = stepName.Replace(" ", string.Empty);
-            return s;
+            return stepName.Replace(" ", string.Empty);
         }
     }

@@ -336,8 +336,7 @@ public class Mod : TrueSyncBehaviour
         int currentLevel = GetCurrentLevel(victoryPoints);
         // At the top level (Count + 1) the next level is the current one, so the progress bar gets
         // a zero span.
-        int nextLevel = levelRequirements.Count + 1 == currentLevel ? currentLevel : currentLevel + 1;
-        return nextLevel;
+        return levelRequirements.Count + 1 == currentLevel ? currentLevel : currentLevel + 1;
     }
 
     /// <summary>

@@ -11,7 +11,7 @@ public class MovementController : TrueSyncBehaviour {
             return;
 
         if (GameStateManager.instance.gameOver) {
-            return;;
+            return;
         }
 
         if (map == null) {
@@ -206,7 +206,7 @@ public class MovementController : TrueSyncBehaviour {
             if (city.ProductionProgress >= 1f && !city.IsFull()) {
 
                 // produce new unit
-                Unit unit = city.ProduceUnit();
+                city.ProduceUnit();
                 
                 city.ProductionProgress %= 1f;
 

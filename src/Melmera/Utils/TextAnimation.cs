@@ -76,8 +76,7 @@ namespace Melmera.Utils
 								int textLength = text.Length;
 								// Rounding up shows at least one character on the first update.
 								// For example, "Hello" at timeDelta 0.3 gives "He".
-								string ret = text.Substring(0, Mathf.CeilToInt(textLength * timeDelta));
-                                return ret;
+								return text.Substring(0, Mathf.CeilToInt(textLength * timeDelta));
 							}
 						}
 				}
