@@ -40,11 +40,10 @@ public abstract class AiAction : System.IComparable<AiAction> {
 
 		FP enemyModifierForOwnUnit = enemyUC.GetDamageModifier(ownUC.ClassID);
 		FP ownModifierForEnemyUnit = ownUC.GetDamageModifier(enemyUC.ClassID);
-		// Despite the name, this is the damage the enemy deals to the own unit per second.
-		FP ownDPS = enemyUC.Damage * enemyModifierForOwnUnit * enemyUC.AttackSpeed;
-		FP enemyDPS = ownUC.Damage * ownModifierForEnemyUnit * ownUC.AttackSpeed;
-		FP timeToKillOwn = ownUC.Hitpoints / ownDPS;
-		FP timeToKillEnemy = enemyUC.Hitpoints / enemyDPS;
+		FP dpsToOwn = enemyUC.Damage * enemyModifierForOwnUnit * enemyUC.AttackSpeed;
+		FP dpsToEnemy = ownUC.Damage * ownModifierForEnemyUnit * ownUC.AttackSpeed;
+		FP timeToKillOwn = ownUC.Hitpoints / dpsToOwn;
+		FP timeToKillEnemy = enemyUC.Hitpoints / dpsToEnemy;
 
 		return timeToKillOwn - timeToKillEnemy;
 	}

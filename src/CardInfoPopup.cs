@@ -184,22 +184,22 @@ public class CardInfoPopup : MonoBehaviour
         }
         else
         {
-            Production hauler = (Production)card;
+            Production production = (Production)card;
 
-            HP.text = Mathf.CeilToInt((float)hauler.Hitpoints) + "";
-            Speed.text = FloatToStatString(hauler.UnitClass.Speed) + " NA SEK";
+            HP.text = Mathf.CeilToInt((float)production.Hitpoints) + "";
+            Speed.text = FloatToStatString(production.UnitClass.Speed) + " NA SEK";
 
-            spawnRate.text = FloatToStatString(hauler.SpawnRate) + " NA SEK";
+            spawnRate.text = FloatToStatString(production.SpawnRate) + " NA SEK";
 
-            AttackSpeed.text = FloatToStatString(hauler.UnitClass.AttackSpeed) + " NA SEK";
+            AttackSpeed.text = FloatToStatString(production.UnitClass.AttackSpeed) + " NA SEK";
 
 
             unitInfoSection.SetActive(true);
             abilityInfoSection.SetActive(false);
 
 
-            SetupDamageStatEntries(hauler.UnitClass, card.CardLevel);
-            Amount.text = hauler.SpawnAmount + "";
+            SetupDamageStatEntries(production.UnitClass, card.CardLevel);
+            Amount.text = production.SpawnAmount + "";
             if (description != null)
             {
                 this.description.text = card.Description;
@@ -241,13 +241,13 @@ public class CardInfoPopup : MonoBehaviour
         if (levelStarContainer != null)
         {
             Utils.DestroyAllChildren(levelStarContainer);
-            int tmp = ((forLevel - 1) / 4);
-            int val = ((forLevel - 1) % 4) + 1;
-            for (int i = 0; i < val; i++)
+            int starIconIndex = ((forLevel - 1) / 4);
+            int starCount = ((forLevel - 1) % 4) + 1;
+            for (int i = 0; i < starCount; i++)
             {
                 GameObject obj = GameObject.Instantiate(levelStarPrefab);
                 obj.transform.SetParent(levelStarContainer.transform, false);
-                obj.GetComponent<Image>().sprite = Mod.Instance.LevelStarIcons[tmp];
+                obj.GetComponent<Image>().sprite = Mod.Instance.LevelStarIcons[starIconIndex];
             }
         }
     }

@@ -146,19 +146,19 @@ public class CityView : MonoBehaviour
         // Only a five-digit-sprite layout is driven; any other array length leaves population
         // numbers untouched.
         if (populationNumbers != null && populationNumbers.Length == 5) {
-            // Split into ones and tens digits; 27 gives par 7 and kilo 2. Values of 100 or more
+            // Split into ones and tens digits; 27 gives ones 7 and tens 2. Values of 100 or more
             // index past ten digit sprites, so counts must stay below 100.
-            int par = city.MaxStackSize % 10;
-            int kilo = Mathf.FloorToInt(city.MaxStackSize / 10.0f);
+            int maxOnes = city.MaxStackSize % 10;
+            int maxTens = Mathf.FloorToInt(city.MaxStackSize / 10.0f);
 
-            int par2 = city.NumOfUnits % 10;
-            int kilo2 = Mathf.FloorToInt(city.NumOfUnits / 10.0f);
+            int unitOnes = city.NumOfUnits % 10;
+            int unitTens = Mathf.FloorToInt(city.NumOfUnits / 10.0f);
 
-            populationNumbers[0].sprite = Mod.Instance.Numbers[par];
-            populationNumbers[1].sprite = Mod.Instance.Numbers[kilo];
+            populationNumbers[0].sprite = Mod.Instance.Numbers[maxOnes];
+            populationNumbers[1].sprite = Mod.Instance.Numbers[maxTens];
 
-            populationNumbers[2].sprite = Mod.Instance.Numbers[par2];
-            populationNumbers[3].sprite = Mod.Instance.Numbers[kilo2];
+            populationNumbers[2].sprite = Mod.Instance.Numbers[unitOnes];
+            populationNumbers[3].sprite = Mod.Instance.Numbers[unitTens];
 
             if (city.NumOfUnits >= city.MaxStackSize)
             {

@@ -319,10 +319,10 @@ public class Connection
     /// </summary>
     public bool Activate(int playerID, int source, int target)
     {
-        City sourceCity = GetCityA();
-        City targetCity = GetCityB();
+        City cityA = GetCityA();
+        City cityB = GetCityB();
 
-        if(sourceCity.OwnerID != playerID && targetCity.OwnerID != playerID)
+        if(cityA.OwnerID != playerID && cityB.OwnerID != playerID)
         {
             return false;
         }
@@ -331,39 +331,39 @@ public class Connection
 
         if(source == CityA)
         {
-            if(sourceCity.OwnerID != playerID)
+            if(cityA.OwnerID != playerID)
             {
                 return false;
             }
             cityAtoBActive = true;
-            sourceCity.GetUnitsForPlayer(playerID).ForEach(
+            cityA.GetUnitsForPlayer(playerID).ForEach(
                 (Unit u) =>
                 {
                     u.AddActiveConnection(this);
                 }
             );
-            if(targetCity.OwnerID == playerID)
+            if(cityB.OwnerID == playerID)
             {
                 CityBToAActive = false;
             }
-            dynamicTarget = targetCity.Stack;
+            dynamicTarget = cityB.Stack;
         } else if(source == CityB){
-            if(targetCity.OwnerID != playerID)
+            if(cityB.OwnerID != playerID)
             {
                 return false;
             }
             cityBtoAActive = true;
-            targetCity.GetUnitsForPlayer(playerID).ForEach(
+            cityB.GetUnitsForPlayer(playerID).ForEach(
                 (Unit u) =>
                 {
                     u.AddActiveConnection(this);
                 }
             );
-            if (sourceCity.OwnerID == playerID)
+            if (cityA.OwnerID == playerID)
             {
                 CityAToBActive = false;
             }
-            dynamicTarget = sourceCity.Stack;
+            dynamicTarget = cityA.Stack;
         }else
         {
             return false;

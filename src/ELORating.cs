@@ -29,17 +29,17 @@ public class ELORating {
 
         // Each change is rounded separately, so the win and loss deltas for one pairing can differ
         // in size by 1.
-        int winNewScore = Mathf.RoundToInt(kFactor * (1 - e_a));
-        int drawNewScore = Mathf.RoundToInt(kFactor * (.5f - e_a));
-        int lostNewScore = Mathf.RoundToInt(kFactor * (0 - e_a));
+        int winDelta = Mathf.RoundToInt(kFactor * (1 - e_a));
+        int drawDelta = Mathf.RoundToInt(kFactor * (.5f - e_a));
+        int lostDelta = Mathf.RoundToInt(kFactor * (0 - e_a));
         switch (result)
         {
             case MatchResult.WIN:
-                return playerScore + winNewScore;
+                return playerScore + winDelta;
             case MatchResult.DRAW:
-                return playerScore + drawNewScore;
+                return playerScore + drawDelta;
             case MatchResult.LOST:
-                return playerScore + lostNewScore;
+                return playerScore + lostDelta;
             default:
                 return playerScore;
         }

@@ -620,18 +620,18 @@ public class GameSparksManager : MonoBehaviour
 			});
 	}
 
-	public void DebitCurrency(string currencyShortCode, int creditAmount)
+	public void DebitCurrency(string currencyShortCode, int debitAmount)
 	{
 		DataManager.Instance.PlayerPrivateAccountData.Dirty = true;
 
 		if (currencyShortCode.Equals ("soft_currency")) {
-			DataManager.Instance.PlayerPrivateAccountData.Data.details.privateData.softCurrency -= creditAmount;
+			DataManager.Instance.PlayerPrivateAccountData.Data.details.privateData.softCurrency -= debitAmount;
 		}
 
 		new LogEventRequest ().
 		SetEventKey ("debit_currency").
 			SetEventAttribute ("currencyShortCode", currencyShortCode).
-			SetEventAttribute ("amount", creditAmount)
+			SetEventAttribute ("amount", debitAmount)
 			.Send ((response) => {
 				if (!response.HasErrors) {
 					DataManager.Instance.PlayerPrivateAccountData.RequestData ();

@@ -312,11 +312,11 @@ public class MapView : MonoBehaviour
         if (!stack.IsInCity && unit.MovementTarget != null)
         {
 
-            int UUnit = stack.Connection.GetDirection(unit.Target.City);
+            int direction = stack.Connection.GetDirection(unit.Target.City);
 
             // Moving units slide up to half the distance toward their target as progress goes from
             // 0 to 1, signed by the connection direction.
-            unitOffset += (unit.MovementTarget.Position - stack.Position) * (UUnit * unit.MovementProgress.AsFloat() * 0.5f);
+            unitOffset += (unit.MovementTarget.Position - stack.Position) * (direction * unit.MovementProgress.AsFloat() * 0.5f);
         }
 
         return stack.Position + unitOffset;

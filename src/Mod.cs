@@ -193,8 +193,8 @@ public class Mod : TrueSyncBehaviour
         // The result starts at index (owned cards - initial inventory size), so gifts already
         // received are skipped and the rest are returned. For example, with 5 gifts, 3 initial
         // cards and 4 owned cards, entries 1 through 4 are returned.
-        int lastNGiftIndex = this.firstNGiftCards.Count - (DataManager.Instance.PlayerInventoryData.Data.cards.Length - this.initialCardInventory.Count);
-        for (int i = firstNGiftCards.Count - lastNGiftIndex; i < firstNGiftCards.Count; ++i)
+        int remainingGiftCount = this.firstNGiftCards.Count - (DataManager.Instance.PlayerInventoryData.Data.cards.Length - this.initialCardInventory.Count);
+        for (int i = firstNGiftCards.Count - remainingGiftCount; i < firstNGiftCards.Count; ++i)
             forcedGifts.Add(this.firstNGiftCards[i]);
 
         return forcedGifts;
@@ -230,13 +230,13 @@ public class Mod : TrueSyncBehaviour
     public int GetCurrentLevel(int victoryPoints)
     {
         int playerCurrentLevel = 1;
-        int tempvP = 0;
+        int levelThreshold = 0;
         for (int j = 0; j < levelRequirements.Count; ++j)
         {
-            tempvP = tempvP + levelRequirements[j];
+            levelThreshold = levelThreshold + levelRequirements[j];
             // The comparison is strict, so exactly 10 points with a first entry of 10 still counts
             // as level 1.
-            if (tempvP < victoryPoints)
+            if (levelThreshold < victoryPoints)
             {
                 playerCurrentLevel++;
             }

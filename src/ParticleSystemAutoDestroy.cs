@@ -16,19 +16,17 @@ public class ParticleSystemAutoDestroy : MonoBehaviour
         if (psArray.Length > 0)
         {
 
-            bool stillPlaying = true;
+            bool allStopped = true;
             for (int i = 0; i < psArray.Length; i++)
             {
-                // Despite its name, stillPlaying is cleared when any system is playing; the object
-                // is pooled only when all have stopped.
                 if (psArray[i].isPlaying)
                 {
-                    stillPlaying = false;
+                    allStopped = false;
                 }
             }
 
             //ready to go back on the shelf!
-            if (stillPlaying)
+            if (allStopped)
             {
                 GameStateManager.instance.PushToPool(poolKey, gameObject);
                 // Deactivated right after pooling so this Update stops running while it waits on

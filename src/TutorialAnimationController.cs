@@ -237,10 +237,10 @@ public class TutorialAnimationController : MonoBehaviour
 		to = Quaternion.Euler (0, 0, 90) * to;
 		to = (to / to.magnitude) * 150;
 
-		Vector3 HandPointerFrom = new Vector3(from.x + ax,from.y + ay);
-		Vector3 HandPointerTo = new Vector3(to.x + ax,to.y + ay);
+		Vector3 pointerFrom = new Vector3(from.x + ax,from.y + ay);
+		Vector3 pointerTo = new Vector3(to.x + ax,to.y + ay);
 			
-		PlayHandPointerAnim (HandPointerFrom, HandPointerTo);
+		PlayHandPointerAnim (pointerFrom, pointerTo);
 	}
 
     public void PlayHandPointerAnim(int originCityID, int destinationCityID)

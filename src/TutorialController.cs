@@ -324,10 +324,10 @@ public class TutorialController : MonoBehaviour
 		{
 			return;
 		}
-		ApplyCardToProvinceCommand card = command as ApplyCardToProvinceCommand;
-		if (card != null && ((action.cityID >= 0 && card.CityID != action.cityID)
-			|| (action.cardTypeID >= 0 && card.CardTypeID != action.cardTypeID)
-			|| (action.unitClassID >= 0 && !(card.GetAppliedCard() is Production && ((Production)card.GetAppliedCard()).UnitClassID == action.unitClassID))))
+		ApplyCardToProvinceCommand cardCommand = command as ApplyCardToProvinceCommand;
+		if (cardCommand != null && ((action.cityID >= 0 && cardCommand.CityID != action.cityID)
+			|| (action.cardTypeID >= 0 && cardCommand.CardTypeID != action.cardTypeID)
+			|| (action.unitClassID >= 0 && !(cardCommand.GetAppliedCard() is Production && ((Production)cardCommand.GetAppliedCard()).UnitClassID == action.unitClassID))))
 		{
 			return;
 		}

@@ -126,37 +126,37 @@ public class TutorialUIElementsList : MonoBehaviour
 						case CardUIView.ActionMode.NONE:
 							if (action.menuActionType == TutorialAction.MenuActionType.SELECT_CARD)
 							{
-								TutorialUIElement newELement = cardUIView.gameObject.AddComponent<TutorialUIElement>();
-								newELement.TutorialStepID = step.stepID;
-								newELement.TutorialActionID = action.actionID;
-								tutorialUIElements.Add(newELement);
+								TutorialUIElement newElement = cardUIView.gameObject.AddComponent<TutorialUIElement>();
+								newElement.TutorialStepID = step.stepID;
+								newElement.TutorialActionID = action.actionID;
+								tutorialUIElements.Add(newElement);
 							}
 							break;
 						case CardUIView.ActionMode.ADD:
 							// The details button takes priority; when it is inactive, the upgrade
 							// button stands in as the card's details target.
-							Button tmpButton = cardUIView.detailsButton.gameObject.activeSelf ? cardUIView.detailsButton : cardUIView.upgradeButton;
+							Button collectionDetailsButton = cardUIView.detailsButton.gameObject.activeSelf ? cardUIView.detailsButton : cardUIView.upgradeButton;
 							if (action.menuActionType == TutorialAction.MenuActionType.ADD_CARD)
 							{
-								TutorialUIElement newELement = cardUIView.addButton.gameObject.AddComponent<TutorialUIElement>();
-								newELement.TutorialStepID = step.stepID;
-								newELement.TutorialActionID = action.actionID;
-								tutorialUIElements.Add(newELement);
+								TutorialUIElement newElement = cardUIView.addButton.gameObject.AddComponent<TutorialUIElement>();
+								newElement.TutorialStepID = step.stepID;
+								newElement.TutorialActionID = action.actionID;
+								tutorialUIElements.Add(newElement);
 							}
 							else if (action.menuActionType == TutorialAction.MenuActionType.CARD_DETAILS)
 							{
-								TutorialUIElement newELement = tmpButton.gameObject.AddComponent<TutorialUIElement>();
-								newELement.TutorialStepID = step.stepID;
-								newELement.TutorialActionID = action.actionID;
-								tutorialUIElements.Add(newELement);
+								TutorialUIElement newElement = collectionDetailsButton.gameObject.AddComponent<TutorialUIElement>();
+								newElement.TutorialStepID = step.stepID;
+								newElement.TutorialActionID = action.actionID;
+								tutorialUIElements.Add(newElement);
 							}
 							if (!dynamicUIElements.Contains(cardUIView.addButton.gameObject))
 							{
 								dynamicUIElements.Add(cardUIView.addButton.gameObject);
 							}
-							if (!dynamicUIElements.Contains(tmpButton.gameObject))
+							if (!dynamicUIElements.Contains(collectionDetailsButton.gameObject))
 							{
-								dynamicUIElements.Add(tmpButton.gameObject);
+								dynamicUIElements.Add(collectionDetailsButton.gameObject);
 							}
 							// The first recorded state is kept, so registering the same card again
 							// does not overwrite a saved state with a locked one.
@@ -164,38 +164,38 @@ public class TutorialUIElementsList : MonoBehaviour
 							{
 								uiElementsActivityStates[cardUIView.addButton.gameObject] = cardUIView.addButton.interactable;
 							}
-							if (!uiElementsActivityStates.ContainsKey(tmpButton.gameObject))
+							if (!uiElementsActivityStates.ContainsKey(collectionDetailsButton.gameObject))
 							{
-								uiElementsActivityStates[tmpButton.gameObject] = tmpButton.interactable;
+								uiElementsActivityStates[collectionDetailsButton.gameObject] = collectionDetailsButton.interactable;
 							
 							}
 							break;
 
 						case CardUIView.ActionMode.REMOVE:
-							Button tmpButton1 = cardUIView.detailsButton.gameObject.activeSelf ? cardUIView.detailsButton : cardUIView.upgradeButton;
+							Button deckDetailsButton = cardUIView.detailsButton.gameObject.activeSelf ? cardUIView.detailsButton : cardUIView.upgradeButton;
 
 							if (action.menuActionType == TutorialAction.MenuActionType.CARD_DETAILS)
 							{
-								TutorialUIElement newELement = tmpButton1.gameObject.AddComponent<TutorialUIElement>();
-								newELement.TutorialStepID = step.stepID;
-								newELement.TutorialActionID = action.actionID;
-								tutorialUIElements.Add(newELement);
+								TutorialUIElement newElement = deckDetailsButton.gameObject.AddComponent<TutorialUIElement>();
+								newElement.TutorialStepID = step.stepID;
+								newElement.TutorialActionID = action.actionID;
+								tutorialUIElements.Add(newElement);
 							}
 							if (!dynamicUIElements.Contains(cardUIView.removeButton.gameObject))
 							{
 								dynamicUIElements.Add(cardUIView.removeButton.gameObject);
 							}
-							if (!dynamicUIElements.Contains(tmpButton1.gameObject))
+							if (!dynamicUIElements.Contains(deckDetailsButton.gameObject))
 							{
-								dynamicUIElements.Add(tmpButton1.gameObject);
+								dynamicUIElements.Add(deckDetailsButton.gameObject);
 							}
 							if (!uiElementsActivityStates.ContainsKey(cardUIView.removeButton.gameObject))
 							{
 								uiElementsActivityStates[cardUIView.removeButton.gameObject] = cardUIView.removeButton.interactable;
 							}
-							if (!uiElementsActivityStates.ContainsKey(tmpButton1.gameObject))
+							if (!uiElementsActivityStates.ContainsKey(deckDetailsButton.gameObject))
 							{
-								uiElementsActivityStates[tmpButton1.gameObject] = tmpButton1.interactable;
+								uiElementsActivityStates[deckDetailsButton.gameObject] = deckDetailsButton.interactable;
 
 							}
 							break;
@@ -241,9 +241,9 @@ public class TutorialUIElementsList : MonoBehaviour
 		}
 		foreach (GameObject el in elements)
 		{
-			foreach (TutorialUIElement tmp in el.GetComponents<TutorialUIElement>())
+			foreach (TutorialUIElement tutorialElement in el.GetComponents<TutorialUIElement>())
 			{
-				tutorialUIElements.Remove(tmp);
+				tutorialUIElements.Remove(tutorialElement);
 			}
 			dynamicUIElements.Remove(el);
 			uiElementsActivityStates.Remove(el);

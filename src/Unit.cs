@@ -588,9 +588,9 @@ public class Unit {
 		attackTimer %= AttackInterval;
 
 		// Base damage is scaled by a factor that depends on the target's unit class.
-		FP damage = DamageModifier (target.UnitClass.ClassID);
+		FP damageModifier = DamageModifier (target.UnitClass.ClassID);
 
-		target.ApplyDamage (Damage, damage);
+		target.ApplyDamage (Damage, damageModifier);
 		
 		return true;
 	}

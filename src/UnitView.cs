@@ -103,12 +103,12 @@ public class UnitView : MonoBehaviour {
 			
 				SpriteRenderer[] childSpriteRenderers = UnitHPBar.GetComponentsInChildren<SpriteRenderer>();
 				
-				foreach(SpriteRenderer my in childSpriteRenderers)
+				foreach(SpriteRenderer childRenderer in childSpriteRenderers)
 				{
 					// Only the HP bar children on sorting orders 3 and 4 take the player colour;
 					// the other children keep their own colours.
-					if(my.sortingOrder == 4 || my.sortingOrder == 3)
-						my.color = player.Color;
+					if(childRenderer.sortingOrder == 4 || childRenderer.sortingOrder == 3)
+						childRenderer.color = player.Color;
 				}
 			}
             
@@ -160,11 +160,11 @@ public class UnitView : MonoBehaviour {
 				{
 					// The bar value runs from 0 at full health to 0.8 at no health, e.g. 50 of 100
 					// HP gives (1 - 0.5) * 0.8 = 0.4.
-					float hpibarvalue = 1.0f - (unit.CurrentHitPoints / unit.HitPoints).AsFloat();
+					float hpBarValue = 1.0f - (unit.CurrentHitPoints / unit.HitPoints).AsFloat();
 					
-					hpibarvalue = hpibarvalue * 0.8f;
+					hpBarValue = hpBarValue * 0.8f;
 					
-					hpBarAnimator.SetFloat("hitpoints", hpibarvalue);
+					hpBarAnimator.SetFloat("hitpoints", hpBarValue);
 				}
 			}
 		}

@@ -118,11 +118,11 @@ namespace Melmera.Tracking
             // only checked while the app is focused.
             if(Application.isFocused  && SessionData.firstSession && !submittedFirstSession30MinMark) 
             {
-                DateTime localTime = new DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
-                localTime = localTime.AddMilliseconds(SessionData.sessionStart); 
+                DateTime sessionStartTime = new DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
+                sessionStartTime = sessionStartTime.AddMilliseconds(SessionData.sessionStart); 
 
 
-                double minutesSinceSessionStart = DateTime.UtcNow.Subtract(localTime).TotalMinutes;
+                double minutesSinceSessionStart = DateTime.UtcNow.Subtract(sessionStartTime).TotalMinutes;
                    
                 string playerID = string.Empty;
                 if (DataManager.Instance != null)
@@ -210,17 +210,17 @@ namespace Melmera.Tracking
                 // never invoked.
                 if (playerID != null) //user may not have played a single PvP match(no playerID) or otherwise is being troublesome
                 {
-                    DateTime localTime = new DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
-                    localTime = localTime.AddMilliseconds(SessionData.sessionStart);  
+                    DateTime sessionStartTime = new DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
+                    sessionStartTime = sessionStartTime.AddMilliseconds(SessionData.sessionStart);  
                     // Seconds as a double. The int casts below drop the fractional part, for
                     // example 125.9 becomes 125.
-                    double totalSessionLength = DateTime.UtcNow.Subtract(localTime).TotalSeconds;
+                    double totalSessionLength = DateTime.UtcNow.Subtract(sessionStartTime).TotalSeconds;
 
 
                     if (SessionData.firstSession)
                     {
-                        int firstSessionLength;
-                        int firstSessionTutorialLength;
+                        int timeInTutorial;
+                        int timeAfterTutorial;
 
                         bool firstSessionHasCompletedTutorial =  TutorialController.Instance != null && !TutorialController.Instance.TutorialEnabled;
 
@@ -228,17 +228,17 @@ namespace Melmera.Tracking
                         // and 0 in the second.
                         if(firstSessionHasCompletedTutorial)
                         {
-                            firstSessionLength = (int)SessionData.TutorialCompletionLength;
-                            firstSessionTutorialLength = (int)(totalSessionLength - SessionData.TutorialCompletionLength);
+                            timeInTutorial = (int)SessionData.TutorialCompletionLength;
+                            timeAfterTutorial = (int)(totalSessionLength - SessionData.TutorialCompletionLength);
                         }
                         else
                         {
-                            firstSessionLength = (int)totalSessionLength;
-                            firstSessionTutorialLength = 0;
+                            timeInTutorial = (int)totalSessionLength;
+                            timeAfterTutorial = 0;
                         }
 
 
-                        Instance.SendFirstSessionData(playerID, SessionData.sessionStart, firstSessionLength, firstSessionTutorialLength, firstSessionHasCompletedTutorial);
+                        Instance.SendFirstSessionData(playerID, SessionData.sessionStart, timeInTutorial, timeAfterTutorial, firstSessionHasCompletedTutorial);
                         // Cleared so that later session ends in the same run send only plain
                         // session data.
                         SessionData.firstSession = false;

@@ -62,10 +62,10 @@ namespace Melmera.Utils
 				{
 						elapsedTime += deltaTime;
 
-						// For example, with duration 0.5 and elapsedTime 0.25, timeDelta is 0.5
+						// For example, with duration 0.5 and elapsedTime 0.25, progress is 0.5
 						// and a non-reversed card is at half its original width.
-						float timeDelta = elapsedTime / duration;
-						if(timeDelta >= 1)
+						float progress = elapsedTime / duration;
+						if(progress >= 1)
 						{
 							float coefficient = reversed ? 1 : 0;
 
@@ -75,7 +75,7 @@ namespace Melmera.Utils
 						}
 						else
 						{
-							float coefficient = reversed ? timeDelta : 1 - timeDelta;
+							float coefficient = reversed ? progress : 1 - progress;
 
 							card.transform.localScale = new Vector3(coefficient * (reversed ? targetScale : originalScale.x), originalScale.y, originalScale.z);
 

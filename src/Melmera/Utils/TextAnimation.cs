@@ -56,8 +56,8 @@ namespace Melmera.Utils
 				{
 						elapsedTime += deltaTime;
 
-						float timeDelta = elapsedTime / duration;
-						if(timeDelta >= 1)
+						float progress = elapsedTime / duration;
+						if(progress >= 1)
 						{
 							isFinished = true;
 							return text;
@@ -69,14 +69,14 @@ namespace Melmera.Utils
 								// For example, with countTo 100, duration 2 and elapsedTime 0.5,
 								// the result is "25". Rounding up shows 1 as soon as any time has
 								// passed.
-								return Mathf.CeilToInt(countTo * timeDelta) + string.Empty;
+								return Mathf.CeilToInt(countTo * progress) + string.Empty;
 							}
 							else 
 							{
 								int textLength = text.Length;
 								// Rounding up shows at least one character on the first update.
-								// For example, "Hello" at timeDelta 0.3 gives "He".
-								return text.Substring(0, Mathf.CeilToInt(textLength * timeDelta));
+								// For example, "Hello" at progress 0.3 gives "He".
+								return text.Substring(0, Mathf.CeilToInt(textLength * progress));
 							}
 						}
 				}
