@@ -127,7 +127,7 @@ public class AiProductionAction : AiAction
 			processed.Add(current.LocationID);
 			// Breadth-first over connected cities, with the weight halving per hop: the city
 			// itself counts ×1, its neighbours ×0.5, the next ring ×0.25.
-			totalUnitCounterValue += GetCityCounterValue(playerController, current, processedConnections) * (FP)(1f / Mathf.Pow(2, currentRadius - 1));
+			totalUnitCounterValue += GetCityCounterValue(playerController, current, processedConnections) * (1f / Mathf.Pow(2, currentRadius - 1));
 			
 			foreach(City next in current.ConnectedCities)
 			{

@@ -47,7 +47,7 @@ public class City : TrueSyncBehaviour {
 	[SerializeField]
 	private int outerCircleSegmentCount = DEFAULT_OUTER_CIRCLE_SEGMENT_COUNT; //only divisible by 2
 	[SerializeField]
-	private FP outerCircleOffsetDegree = (FP)0.314159;
+	private FP outerCircleOffsetDegree = 0.314159;
 
 
 	//cached variables

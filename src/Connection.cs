@@ -214,7 +214,7 @@ public class Connection
 
         Debug.Log ("Length of the connection between " + GetCityA ().name + " and " + GetCityB ().name + " is: " + Vector3.Distance (startPoint.Position.ToVector(), endPoint.Position.ToVector()));
         this.connectionLength = TSVector.Distance(startPoint.Position, endPoint.Position);
-        FP segmentLength = (FP) 0.02;
+        FP segmentLength = 0.02;
 
         if(Mod.Instance != null && Mod.Instance.SegmentLength > 0)
         {

@@ -561,7 +561,7 @@ public class Mod : TrueSyncBehaviour
         if (level < 1)
             return 1;
 
-        return Utils.Power((FP)1.1, level - 1);
+        return Utils.Power(1.1, level - 1);
     }
     
     public UnitClass GetUnitClass(int classID)
