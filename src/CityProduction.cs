@@ -38,12 +38,12 @@ public class CityProduction : MonoBehaviour
             float unitsRemaining = city.RemainingProductions.AsFloat();
             // Fill is the remaining production over spawn amount, with the fractional part counted
             // at half weight; for instance 1.4 remaining out of 2 gives (2 + 0.2) / 2 = 1.1.
-            float courseForFillValue = ((Mathf.Ceil(unitsRemaining) + (unitsRemaining % 1f) / 2f) / city.Production.SpawnAmount);
+            float fillValue = ((Mathf.Ceil(unitsRemaining) + (unitsRemaining % 1f) / 2f) / city.Production.SpawnAmount);
             bool full = city.Stack.IsFull();
             // When the city stack is full, the bar blinks, hidden for 0.3 of every second.
             if (!full || Time.time % 1f < 0.7f)
             {
-                progressImage.fillAmount = courseForFillValue;
+                progressImage.fillAmount = fillValue;
                 progressImage.color = city.Owner.Color;
             }
             else
